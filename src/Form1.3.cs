@@ -152,13 +152,13 @@ namespace test_HuExploer4
 					}
 					else
 					{
-						if(entryChar == 0xE5) // Findを終了する
+						if(entryChar == 0x00) // Findを終了する
 						{
 							return;
 						}
 						// Attribute 0x10 marks a directory; names starting with '.' are skipped so
-						// "." and ".." are not listed as children.
-						if((buffer[index+11] == 0x10) && (firstByte != 0x2e)) // サブディレクトリの項目にマッチしたら
+						// "." and ".." are not listed as children, and deleted entries (0xE5) too.
+						if((buffer[index+11] == 0x10) && (firstByte != 0x2e) && (firstByte != 0xE5)) // サブディレクトリの項目にマッチしたら
 						{
 							dosNode = new TreeNode(process_hu_name(index),0,1);
 							buffer = disk.Buffer;
@@ -169,9 +169,9 @@ namespace test_HuExploer4
 					}
 					index += 32;
 				}
-				// Each sector's data comes after a 16-byte header in the image, so the entry scan
-				// steps over that header between sectors, except when ClusterSize is 21.
-				if(diskInfo.ClusterSize != 21)
+				// Each sector's data comes after a 16-byte header in a d88 image, so the entry scan
+				// steps over that header between sectors, except on a .2D image (DiskMedia 21).
+				if(diskInfo.DiskMedia != 21)
 				{
 					index += 16;
 				}
@@ -512,7 +512,7 @@ namespace test_HuExploer4
 			iPL起動プログラムの解除ToolStripMenuItem.Enabled = false;
 			treeView1.ImageList = null;
 			treeView1.Nodes.Clear();
-			treeView1.Nodes.Add("(No Image)");
+			treeView1.Nodes.Add("(No Image)").Tag = -1;
 			toolStripStatusLabel1.Text = "ディスクイメージが開かれていません";
 			toolStripStatusLabel2.Text = "";
 			toolStripStatusLabel3.Text = "";
@@ -751,7 +751,7 @@ namespace test_HuExploer4
 
 			treeView1.ImageList = null;
 			treeView1.Nodes.Clear();
-			treeView1.Nodes.Add("(No Image)");
+			treeView1.Nodes.Add("(No Image)").Tag = -1;
 			toolStripStatusLabel1.Text = "ディスクイメージが開かれていません";
 			toolStripStatusLabel2.Text = "";
 			args = Environment.GetCommandLineArgs();

@@ -343,6 +343,7 @@ namespace test_HuExploer4
 
 		private void 貼り付けPToolStripMenuItem1_Click(object sender, EventArgs e)
 		{
+			this.貼り付けPToolStripMenuItem_Click(sender, e);
 		}
 
 		private void GotoPaste()
@@ -1094,7 +1095,10 @@ namespace test_HuExploer4
 		private void listView1_DragLeave(object sender, EventArgs e)
 		{
 			this.listView1.SelectedIndexChanged += this.listView1_SelectedIndexChanged;
-			this.listView1.Items[this.listViewSelectedIndex].Selected = false;
+			if (this.listViewSelectedIndex >= 0)
+			{
+				this.listView1.Items[this.listViewSelectedIndex].Selected = false;
+			}
 			this.isSelfListView = false;
 		}
 	}

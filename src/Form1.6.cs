@@ -415,16 +415,16 @@ namespace test_HuExploer4
 			conf.ExecWidth = columnHeader7.Width;
 			conf.ClusWidth = columnHeader8.Width;
 
-			if (大きいアイコンGToolStripMenuItem.Checked == true)
+			if (大きいアイコンGToolStripMenuItem.DisplayStyle == ToolStripItemDisplayStyle.ImageAndText)
 			{
 				// View codes saved here are 0 large icons, 1 small icons, 2 list, 3 details.
 				conf.View = 0;
 			}
-			else if (小さいアイコンMToolStripMenuItem.Checked == true)
+			else if (小さいアイコンMToolStripMenuItem.DisplayStyle == ToolStripItemDisplayStyle.ImageAndText)
 			{
 				conf.View = 1;
 			}
-			else if (一覧LToolStripMenuItem.Checked == true)
+			else if (一覧LToolStripMenuItem.DisplayStyle == ToolStripItemDisplayStyle.ImageAndText)
 			{
 				conf.View = 2;
 			}
@@ -566,6 +566,8 @@ namespace test_HuExploer4
 				// With no image open, the first dropped file is opened as an image and any others
 				// are ignored.
 				open_diskimage(drops[0]);
+				// AfterSelect is detached during the drag, so the opened root is listed here.
+				treeView1_AfterSelect(this, new TreeViewEventArgs(treeView1.SelectedNode));
 			}
 			else
 			{

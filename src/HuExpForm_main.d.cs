@@ -111,7 +111,7 @@ namespace test_HuExploer4
 
 		private void checkClipBoard()
 		{
-			bool dataPresent = Clipboard.GetDataObject().GetDataPresent(DataFormats.FileDrop);
+			bool dataPresent = Clipboard.ContainsFileDropList();
 			if (dataPresent)
 			{
 				this.貼り付けPToolStripMenuItem1.Enabled = true;
@@ -122,24 +122,6 @@ namespace test_HuExploer4
 				this.貼り付けPToolStripMenuItem1.Enabled = false;
 				this.貼り付けPToolStripMenuItem.Enabled = false;
 			}
-		}
-
-		[DebuggerNonUserCode]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
-		{
-			if (disposing)
-			{
-				try
-				{
-					this.DisposeManaged();
-				}
-				finally
-				{
-					base.Dispose(disposing);
-				}
-				return;
-			}
-			base.Dispose(disposing);
 		}
 	}
 }

@@ -724,7 +724,7 @@ namespace test_HuExploer4
             }
             while (entry_set < 16);
 
-			listView1.Items.AddRange (AL_item.ToArray (typeof (ListViewItem)));
+			listView1.Items.AddRange ((ListViewItem[]) AL_item.ToArray (typeof (ListViewItem)));
 
 			listView1.ListViewItemSorter = lvwColumnSorter;
 			listView1.ListViewItemSorter = null;
@@ -1125,7 +1125,7 @@ namespace test_HuExploer4
 				}
 			}
 
-            listView1.Items.AddRange (listView_Item.ToArray (typeof (ListViewItem)));
+            listView1.Items.AddRange ((ListViewItem[]) listView_Item.ToArray (typeof (ListViewItem)));
 
 			listView1.ListViewItemSorter = lvwColumnSorter;
 			listView1.ListViewItemSorter = null;
