@@ -57,7 +57,11 @@ public sealed class App : IDisposable
         foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
         {
             if (f == Form || !f.Modal || !f.Visible || handled.Contains(f)) continue;
+            // A dialog is answered once each time it is shown; Mono shows a file dialog's form again.
             handled.Add(f);
+            EventHandler hidden = null;
+            hidden = (s, e) => { if (!f.Visible) { handled.Remove(f); f.VisibleChanged -= hidden; } };
+            f.VisibleChanged += hidden;
             FieldInfo text = f.GetType().GetField("msgbox_text", Any);
             if (text != null) Messages.Add((string)text.GetValue(f));
             object answer = answers.Count > 0 ? answers.Dequeue() : DialogResult.Cancel;
