@@ -132,12 +132,16 @@ public sealed class App : IDisposable
     }
 
     /// <summary>フォルダへコピー of the named entries into folder; returns the folder.</summary>
-    public string CopyOut(string folder, params string[] names)
+    public string CopyOut(string folder, params string[] names) => CopyOut(folder, new object[0], names);
+
+    /// <summary>フォルダへコピー, answering the boxes that follow the folder's choice.</summary>
+    public string CopyOut(string folder, object[] then, params string[] names)
     {
         Directory.CreateDirectory(folder);
         Select(names);
         Get<FolderBrowserDialog>("folderBrowserDialog1").SelectedPath = folder;
         Answer(DialogResult.OK);
+        Answer(then);
         Click("フォルダへコピーToolStripMenuItem");
         return folder;
     }
