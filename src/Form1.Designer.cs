@@ -205,6 +205,7 @@ namespace test_HuExploer4
             this.splitContainer1.Dock = DockStyle.Fill;
             this.splitContainer1.Panel1.Controls.Add(this.treeView1);
             this.splitContainer1.Panel2.Controls.Add(this.listView1);
+            this.splitContainer1.Size = new Size(760, 409);
             this.splitContainer1.SplitterDistance = 180;
             //
             // treeView1
