@@ -27,7 +27,7 @@ public class DropTests
     {
         App.Run(app =>
         {
-            string image = app.Save("hu.2D", Img.HuSample());
+            string image = app.Save("hu.d88", Img.HuD88(Img.HuSample()));
             app.Open(image);
             Drop(app, Empty(app), false, app.Save("A.BIN", Img.Bytes(100, 1)));
             Assert.Equal(new[] { "GAME.BIN", "TEXT.ASC", "SUBDIR", "A.BIN" }, app.Names);

@@ -146,15 +146,16 @@ public sealed class App : IDisposable
         return folder;
     }
 
-    /// <summary>Pastes host files through the clipboard into the directory shown.</summary>
-    public void Paste(params string[] paths)
+    /// <summary>Pastes host files through the clipboard into the directory shown, with 編集 > 貼り付け.</summary>
+    public void Paste(params string[] paths) => PasteWith("貼り付けPToolStripMenuItem", paths);
+
+    public void PasteWith(string item, params string[] paths)
     {
         var files = new System.Collections.Specialized.StringCollection();
         files.AddRange(paths);
         Clipboard.SetFileDropList(files);
-        Form.Activate();
-        Call("checkClipBoard");
-        Click("貼り付けPToolStripMenuItem");
+        Raise(Form, "Activated", EventArgs.Empty);
+        Click(item);
     }
 
     public void Dispose()

@@ -112,6 +112,8 @@ public class OpenBrowseTests
         App.Run(app =>
         {
             string image = app.Save("cmd.2D", Img.HuSample());
+            // The program asks the clipboard's owner on opening: own it here and answer while waiting.
+            Clipboard.SetText("cmd");
             var start = new ProcessStartInfo("mono", "\"" + typeof(Form1).Assembly.Location + "\" \"" + image + "\"") { UseShellExecute = false };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process program = Process.Start(start))
@@ -121,6 +123,7 @@ public class OpenBrowseTests
                 for (int i = 0; i < 100 && !shown; i++)
                 {
                     System.Threading.Thread.Sleep(200);
+                    Application.DoEvents();
                     var tree = Process.Start(new ProcessStartInfo("xwininfo", "-root -tree") { UseShellExecute = false, RedirectStandardOutput = true });
                     shown = tree.StandardOutput.ReadToEnd().Contains(title);
                 }

@@ -23,7 +23,7 @@ public class WriteTests
         {
             string image = app.Save("hu.2D", Img.HuSample());
             app.Open(image);
-            app.Paste(HostFile(app, "ONE.BIN", Img.Bytes(600, 11)), HostFile(app, "TWO.DAT", Img.Bytes(5000, 13)));
+            app.PasteWith("貼り付けtoolStripButton", HostFile(app, "ONE.BIN", Img.Bytes(600, 11)), HostFile(app, "TWO.DAT", Img.Bytes(5000, 13)));
             Assert.Equal(new[] { "GAME.BIN", "TEXT.ASC", "SUBDIR", "ONE.BIN", "TWO.DAT" }, app.Names);
             Assert.Equal("5個のオブジェクト", app.Status(1));
             app.Open(image);
@@ -46,7 +46,7 @@ public class WriteTests
             string image = app.Save("fat.d88", Img.FatD88(Img.FatSample()));
             app.Open(image);
             app.Tree.SelectedNode = app.Node("SUB");
-            app.Paste(HostFile(app, "one.bin", Img.Bytes(600, 11)), HostFile(app, "two.dat", Img.Bytes(1500, 13)));
+            app.PasteWith("貼り付けPToolStripMenuItem1", HostFile(app, "one.bin", Img.Bytes(600, 11)), HostFile(app, "two.dat", Img.Bytes(1500, 13)));
             Assert.Equal(new[] { "INNER.DAT", "ONE.BIN", "TWO.DAT" }, app.Names);
             app.Open(image);
             app.Tree.SelectedNode = app.Node("SUB");
