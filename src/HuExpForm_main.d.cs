@@ -116,11 +116,13 @@ namespace test_HuExploer4
 			{
 				this.貼り付けPToolStripMenuItem1.Enabled = true;
 				this.貼り付けPToolStripMenuItem.Enabled = true;
+				this.貼り付けtoolStripButton.Enabled = true;
 			}
 			else
 			{
 				this.貼り付けPToolStripMenuItem1.Enabled = false;
 				this.貼り付けPToolStripMenuItem.Enabled = false;
+				this.貼り付けtoolStripButton.Enabled = false;
 			}
 		}
 	}

@@ -24,6 +24,7 @@ public class WriteTests
             string image = app.Save("hu.2D", Img.HuSample());
             app.Open(image);
             app.PasteWith("貼り付けtoolStripButton", HostFile(app, "ONE.BIN", Img.Bytes(600, 11)), HostFile(app, "TWO.DAT", Img.Bytes(5000, 13)));
+            Assert.True(app.Enabled("貼り付けtoolStripButton"));
             Assert.Equal(new[] { "GAME.BIN", "TEXT.ASC", "SUBDIR", "ONE.BIN", "TWO.DAT" }, app.Names);
             Assert.Equal("5個のオブジェクト", app.Status(1));
             app.Open(image);
