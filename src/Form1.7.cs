@@ -270,6 +270,15 @@ namespace test_HuExploer4
 			{
 				TreeNode node = new TreeNode(this.process_hu_name(hu ? entry + 1 : entry), 0, 1);
 				node.Tag = new_cluster;
+				// 上書きしたディレクトリのノードは置き換える
+				foreach (TreeNode child in parent.Nodes)
+				{
+					if (child.Text == node.Text)
+					{
+						child.Remove();
+						break;
+					}
+				}
 				parent.Nodes.Add(node);
 			}
 		}

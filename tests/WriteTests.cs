@@ -191,7 +191,10 @@ public class WriteTests
             HostFile(app, Path.Combine("Folder", "a.bin"), Img.Bytes(2100, 5));
             HostFile(app, Path.Combine("Folder", "b.txt"), Img.Bytes(10, 9));
             app.Paste(Path.Combine(app.Dir, "host", "Folder"));
-            Assert.Equal("FOLDER", app.Node("FOLDER").Text);
+            app.Answer(DialogResult.Yes);
+            app.Paste(Path.Combine(app.Dir, "host", "Folder"));
+            Assert.Equal("'FOLDER'は既に存在します\n上書きしますか？", app.Messages.Single());
+            Assert.Equal(new[] { "SUB", "FOLDER" }, app.Tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
             app.Open(image);
             app.Tree.SelectedNode = app.Node("FOLDER");
             Assert.Equal(new[] { "A.BIN", "B.TXT" }, app.Names.OrderBy(n => n));
@@ -200,6 +203,7 @@ public class WriteTests
             Assert.Equal(Img.Bytes(10, 9), File.ReadAllBytes(Path.Combine(back, "B.TXT")));
             app.Raise(app.List, "KeyDown", new KeyEventArgs(Keys.Back));
             Assert.Equal(new[] { "README.TXT", "SUB", "FOLDER" }, app.Names);
+            Assert.Equal("空きディスク領域: 345 Clusters (353,280 Byte )", app.Status(3));
         });
     }
 }
