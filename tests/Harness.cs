@@ -86,7 +86,6 @@ public sealed class App : IDisposable
     public void Answer(params object[] replies) { foreach (object r in replies) answers.Enqueue(r); }
 
     public T Get<T>(string field) => (T)typeof(Form1).GetField(field, Any).GetValue(Form);
-    public object Call(string method, params object[] args) => typeof(Form1).GetMethod(method, Any).Invoke(Form, args);
     public void Click(string item) { Get<ToolStripItem>(item).PerformClick(); Application.DoEvents(); }
     public bool Enabled(string item) => Get<ToolStripItem>(item).Enabled;
     /// <summary>Raises a control's event as Windows Forms does, through its protected On… method.</summary>
