@@ -20,7 +20,7 @@ namespace test_HuExploer4
 			buffer = disk.Buffer;
 			byte byte0 = buffer[index];
 			uint HHmmss,yyyy,dd,MM,millisec;
-			uint ss = (byte0 & 0x3eu) ; // Byte 0 bit5-1
+			uint ss = (byte0 & 0x1fu) << 1 ; // Byte 0 bit4-0, in 2-second units
 			index++;
 			millisec = ((((uint)buffer[index]) << 3) | (((uint)byte0) >> 5)) & 63 ;
 			pos = index;
@@ -291,7 +291,7 @@ namespace test_HuExploer4
 			{
 				MessageBox.Show("DiskImageのセクタ情報が破損しています",
 							"", MessageBoxButtons.OK,MessageBoxIcon.Error);
-				curindex = -1;
+				return -1;
 			}
 			// The returned offset points at the sector data, just past its 16-byte header.
 			return curindex+16;
@@ -786,6 +786,7 @@ namespace test_HuExploer4
 						argIndex++;
 					}while(argIndex < args.Length);
 				}
+				process.Dispose();
 			}
 		}
 		private void フォルダへコピーToolStripMenuItem_Click(object sender, System.EventArgs e)

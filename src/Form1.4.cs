@@ -825,7 +825,8 @@ namespace test_HuExploer4
 						loopDetected = true;
 						break;
 					}
-					if (cluster_n == 4095)
+					// FAT12 marks the end of a chain with any of 0xFF8-0xFFF.
+					if (cluster_n >= 4088)
 					{
 						break;
 					}

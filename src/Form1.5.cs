@@ -230,9 +230,15 @@ namespace test_HuExploer4
             // Written once after all deletions, even when every entry was skipped.
             FileStream stream = new FileStream(this.diskInfo.Name, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(stream);
-            writer.Write(this.disk.Buffer);
-            writer.Close();
-            stream.Close();
+            try
+            {
+                writer.Write(this.disk.Buffer);
+            }
+            finally
+            {
+                writer.Close();
+                stream.Close();
+            }
             this.culc_disksize();
             this.culc_empty_cluster();
         }
@@ -528,7 +534,7 @@ namespace test_HuExploer4
             }
             // Tag holds the entry's byte offset in disk.Buffer. On native media the name starts
             // one byte later, and the byte before it is the one tested against 0xC0.
-            num4 = (int) this.listView1.SelectedItems[0].Tag;
+            num4 = (int) this.listView1.Items[e.Item].Tag;
             if ((this.diskInfo.DiskMedia & 4) != 0)
             {
                 num4++;
@@ -551,9 +557,15 @@ namespace test_HuExploer4
             // FileMode.Create truncates the image file and the whole buffer is written again.
             FileStream stream = new FileStream(this.diskInfo.Name, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(stream);
-            writer.Write(this.disk.Buffer);
-            writer.Close();
-            stream.Close();
+            try
+            {
+                writer.Write(this.disk.Buffer);
+            }
+            finally
+            {
+                writer.Close();
+                stream.Close();
+            }
         }
 
         private void listView1_DoubleClick(object sender, EventArgs e)
@@ -687,11 +699,11 @@ namespace test_HuExploer4
                                 num13 = buffer4[0];
                                 if ((num13 > 0x2f) && (num13 < 0x3a))
                                 {
-                                    num12 = (byte) ((num13 - 0x30) * 0x100);
+                                    num12 = (byte) ((num13 - 0x30) * 0x10);
                                 }
                                 else
                                 {
-                                    num12 = (byte) ((num13 - 0x57) * 0x100);
+                                    num12 = (byte) ((num13 - 0x57) * 0x10);
                                 }
                                 num13 = buffer4[1];
                                 if ((num13 > 0x2f) && (num13 < 0x3a))

@@ -293,9 +293,16 @@ namespace test_HuExploer4
 					//ディスクイメージファイルに書き込み
 					FileStream fctest = new FileStream(diskInfo.Name, FileMode.Create);
 					BinaryWriter brwctest = new BinaryWriter(fctest);
-					brwctest.Write(disk.Buffer);
-					brwctest.Close();
-					fctest.Close();
+					try
+					{
+						brwctest.Write(disk.Buffer);
+					}
+					finally
+					{
+						brwctest.Close();
+						fctest.Close();
+					}
+					dialog.Dispose();
 				}
 				else
 				{
@@ -444,8 +451,14 @@ namespace test_HuExploer4
 			conf.SplitterDistance = splitContainer1.SplitterDistance;
 			conf.AddAddres = binにアドレスヘッダをToolStripMenuItem.Checked;
 
-			//使い終わったら消す
-			Directory.Delete(tempFolderPath, true);
+			//使い終わったら消す（消せなくても設定は保存する）
+			try
+			{
+				Directory.Delete(tempFolderPath, true);
+			}
+			catch (IOException)
+			{
+			}
 
 			//XMLによるコンフィグファイルの保存
 			XmlSerializer serializer = new XmlSerializer(conf.GetType());
@@ -674,6 +687,7 @@ namespace test_HuExploer4
 				// Appending after index 4 keeps faded icon n at index n+5, matching the +5 used
 				// for write-prohibited entries.
 				imageList2.Images.Add(ico);
+				bmp.Dispose();
 			}
 			for (var index = 0; index < 5; ++index)
 			{
@@ -698,6 +712,7 @@ namespace test_HuExploer4
 				HIcon = bmp.GetHicon();
 				ico = Icon.FromHandle(HIcon);
 				imageList3.Images.Add(ico);
+				bmp.Dispose();
 			}
 			if (ico != null) ico.Dispose();
 			if (bmp != null) bmp.Dispose();

@@ -291,9 +291,15 @@ namespace test_HuExploer4
 			this.FatWriteToDiskImage();
 			FileStream fileStream = new FileStream(this.diskInfo.Name, FileMode.Create);
 			BinaryWriter binaryWriter = new BinaryWriter(fileStream);
-			binaryWriter.Write(this.disk.Buffer);
-			binaryWriter.Close();
-			fileStream.Close();
+			try
+			{
+				binaryWriter.Write(this.disk.Buffer);
+			}
+			finally
+			{
+				binaryWriter.Close();
+				fileStream.Close();
+			}
 			if (target_cluster == this.disk.CurrentCluster)
 			{
 				this.treeView1_AfterSelect(this, new TreeViewEventArgs(this.treeView1.SelectedNode));

@@ -144,7 +144,7 @@ namespace test_HuExploer4
                 // If any construction step throws, the half-built form is disposed here to release
                 // its handle and controls, and the same exception is rethrown with its original
                 // stack. The caller never receives a form in that case.
-                base.Dispose(true);
+                Dispose(true);
                 throw;
             }
         }

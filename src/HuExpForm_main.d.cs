@@ -66,9 +66,15 @@ namespace test_HuExploer4
 						// back, not just the changed entry.
 						FileStream fileStream = new FileStream(this.diskInfo.Name, FileMode.Create);
 						BinaryWriter binaryWriter = new BinaryWriter(fileStream);
-						binaryWriter.Write(this.disk.Buffer);
-						binaryWriter.Close();
-						fileStream.Close();
+						try
+						{
+							binaryWriter.Write(this.disk.Buffer);
+						}
+						finally
+						{
+							binaryWriter.Close();
+							fileStream.Close();
+						}
 					}
 				}
 			}
@@ -101,9 +107,15 @@ namespace test_HuExploer4
 						this.disk.Buffer[indexFromTrackAndSector] = 229;
 						FileStream fileStream = new FileStream(this.diskInfo.Name, FileMode.Create);
 						BinaryWriter binaryWriter = new BinaryWriter(fileStream);
-						binaryWriter.Write(this.disk.Buffer);
-						binaryWriter.Close();
-						fileStream.Close();
+						try
+						{
+							binaryWriter.Write(this.disk.Buffer);
+						}
+						finally
+						{
+							binaryWriter.Close();
+							fileStream.Close();
+						}
 					}
 				}
 			}

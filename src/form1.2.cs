@@ -41,6 +41,10 @@ namespace test_HuExploer4
 			System.IO.BinaryReader br = new System.IO.BinaryReader(fs);
 
 			try {
+				// 読み込みでバッファが置き換わるので、開いているイメージは先に閉じる
+				if (diskInfo.OpenedFlag)
+					イメージを閉じるCToolStripMenuItem_Click (this, EventArgs.Empty);
+
 				this.diskInfo.ProtectedFlag = false;
 				this.diskInfo.ViewOnlyFlag = false;
 
@@ -103,7 +107,7 @@ namespace test_HuExploer4
 
 				hu_track = (int) (System.BitConverter.ToUInt32 (disk.Buffer, 36));
 
-				if (hu_track > diskinfo2d.Size) {
+				if (diskmedia2d != 0x15 && hu_track > diskinfo2d.Size) {
 					MessageBox.Show ("非対応ファイル形式\nd88トラックヘッダが破損している可能性があります",
 						"ディスクイメージを開く", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					return;
@@ -403,6 +407,7 @@ namespace test_HuExploer4
 				Disk dd2 = this.disk;
 
 				if ((dd2.FatIndex == -1) || (dd2.CurrentDirIndex == -1)) {
+					イメージを閉じるCToolStripMenuItem_Click (this, EventArgs.Empty);
 					return;
 				}
 
@@ -446,8 +451,10 @@ namespace test_HuExploer4
 					while (loopend2 > 0) {
 						true_index = GetIndexFromTrackAndSector (firsttrk, firstsector);
 
-						if (true_index == -1)
+						if (true_index == -1) {
+							イメージを閉じるCToolStripMenuItem_Click (this, EventArgs.Empty);
 							return;
+						}
 
 						if (true_index < 12 || true_index + di4.SectorSize > this.disk.Buffer.Length)
 							return;

@@ -103,6 +103,11 @@ public class EditTests
             app.Open(image);
             Assert.Equal(new[] { "PLAY.OBJ", "TEXT.ASC", "SUBDIR" }, app.Names);
             Assert.Equal("300", app.Cell("PLAY.OBJ", 1));
+            // With two selected, the item edited is renamed, not the first selected one.
+            app.Select("PLAY.OBJ", "TEXT.ASC");
+            app.Raise(app.List, "AfterLabelEdit", new LabelEditEventArgs(1, "NOTE.ASC"));
+            app.Open(image);
+            Assert.Equal(new[] { "PLAY.OBJ", "NOTE.ASC", "SUBDIR" }, app.Names);
         });
     }
 

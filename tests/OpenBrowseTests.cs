@@ -27,6 +27,8 @@ public class OpenBrowseTests
             app.Click("toolStripButton4");
             app.Get<ColumnHeader>("columnHeader1").Width = 222;
             app.Form.Width = 700;
+            // Settings are saved even when the program's temp folder is gone by the time it closes.
+            Directory.Delete(app.Get<string>("tempFolderPath"), true);
         });
         Assert.True(File.Exists(App.ConfigFile));
         App.Run(app =>
@@ -48,9 +50,12 @@ public class OpenBrowseTests
     [Fact]
     public void OpenHuBasic2D_FromMenu_ListsEntriesTreeAndStatus()
     {
+        byte[] img = Img.HuSample();
+        // Boot sector bytes 36-39, where a d88 header holds its first track's offset, read 0x100000.
+        img[38] = 0x10;
         App.Run(app =>
         {
-            app.Open(app.Save("hu.2D", Img.HuSample()));
+            app.Open(app.Save("hu.2D", img));
             Assert.Equal("hu.2D", app.Tree.Nodes[0].Text);
             Assert.Equal(new[] { "SUBDIR" }, app.Tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
             Assert.Equal(new[] { "GAME.BIN", "TEXT.ASC", "SUBDIR" }, app.Names);
@@ -134,13 +139,23 @@ public class OpenBrowseTests
     }
 
     [Fact]
-    public void OpenFileUnder688Bytes_IsRefusedWithMessage()
+    public void OpenDamagedFiles_AreRefusedWithMessage_AndLeaveNoImage()
     {
+        byte[] d88 = Img.HuD88(Img.HuSample());
+        // Track 1's first sector header says sector 0x20, so its sector 1, the root directory, is missing.
+        d88[0x2b0 + 16 * (16 + 256) + 2] = 0x20;
         App.Run(app =>
         {
+            app.Open(app.Save("hu.2D", Img.HuSample()));
             app.Open(app.Save("small.2D", new byte[100]));
             Assert.Equal(new[] { "非対応ファイル形式\n(対応ディスクイメージは*.2Dか*.d88)" }, app.Messages);
             Assert.Equal("(No Image)", app.Tree.Nodes[0].Text);
+            Assert.False(app.Enabled("イメージを閉じるCToolStripMenuItem"));
+            app.Messages.Clear();
+            app.Open(app.Save("nosector.d88", d88));
+            Assert.Equal("DiskImageのセクタ情報が破損しています", app.Messages.Distinct().Single());
+            Assert.Equal("(No Image)", app.Tree.Nodes[0].Text);
+            Assert.False(app.Enabled("イメージを閉じるCToolStripMenuItem"));
         });
     }
 
