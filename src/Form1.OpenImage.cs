@@ -20,18 +20,17 @@ namespace test_HuExploer4
 
 		private void open_diskimage(string filename)
 		{
-			int entry_postion = 0;
-			ushort MachineSectorSize = 0;
+			int entry_position = 0;
+			ushort SectorCount = 0;
 
 			//		--表示初期化--
 			listView1.Items.Clear();
 
-			byte diskmedia2d;
-			byte[] byte167;
+			byte media;
 			int index;
 			int hu_track;
-			int hu_sec_size;
-			int hu_sec_n;
+			int root_track;
+			int root_sector;
 			uint track_index;
 
 			byte all_sector_size = 0;
@@ -57,22 +56,18 @@ namespace test_HuExploer4
 
 				//-- DiskInfoに情報を書き込み--
 
-				DiskInfo diskinfo2d = this.diskInfo;
-
-				int diskInfoSize = diskinfo2d.Size;
-
 				//----------------
 
 				// d88 or 2d check
 
-				if (diskInfoSize < 688) {
+				if (diskInfo.Size < 688) {
 					MessageBox.Show ("非対応ファイル形式\n(対応ディスクイメージは*.2Dか*.d88)",
 						"ディスクイメージを開く", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 
 					return;
 
-				} else if (diskInfoSize == 327680) {
-					diskinfo2d.DiskMedia = 0x15;
+				} else if (diskInfo.Size == 327680) {
+					diskInfo.DiskMedia = 0x15;
 
 					this.diskInfo.MaxCluster = 80;
 					this.diskInfo.MaxSize = 327680;
@@ -87,27 +82,27 @@ namespace test_HuExploer4
 					this.diskInfo.SectorPerTrack = 16;
 
 				} else {
-					diskinfo2d.DiskMedia = (byte) disk.Buffer [0x1B];
+					diskInfo.DiskMedia = disk.Buffer [0x1B];
 
-					if (diskinfo2d.DiskMedia == 0x00) {
-						diskinfo2d.DiskMedia = 0x12;
-					} else if (diskinfo2d.DiskMedia == 0x10) {
-						diskinfo2d.DiskMedia = 0x22;
-					} else if (diskinfo2d.DiskMedia == 0x20) {
-						diskinfo2d.DiskMedia = 0x42;
+					if (diskInfo.DiskMedia == 0x00) {
+						diskInfo.DiskMedia = 0x12;
+					} else if (diskInfo.DiskMedia == 0x10) {
+						diskInfo.DiskMedia = 0x22;
+					} else if (diskInfo.DiskMedia == 0x20) {
+						diskInfo.DiskMedia = 0x42;
 					} else {
 						ShowOpenErrorDialog ();
 						return;
 					}
 				}
 
-				diskmedia2d = diskinfo2d.DiskMedia;
+				media = diskInfo.DiskMedia;
 
 				//-----------------
 
 				hu_track = (int) (System.BitConverter.ToUInt32 (disk.Buffer, 36));
 
-				if (diskmedia2d != 0x15 && hu_track > diskinfo2d.Size) {
+				if (media != 0x15 && hu_track > diskInfo.Size) {
 					MessageBox.Show ("非対応ファイル形式\nd88トラックヘッダが破損している可能性があります",
 						"ディスクイメージを開く", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					return;
@@ -115,21 +110,19 @@ namespace test_HuExploer4
 
 				//----------------d88 2e2b 
 
-				if (diskmedia2d == 18) {
+				if (media == 18) {
 					this.diskInfo.MaxTracks = 80;
-					byte167 = disk.Buffer;
-
-					if (hu_track < 0 || hu_track + 4 >= byte167.Length) {
+					if (hu_track < 0 || hu_track + 4 >= disk.Buffer.Length) {
 						ShowOpenErrorDialog ();
 						return;
 					}
-					byte mc167 = byte167[hu_track + 3];
+					byte sector_size_code = disk.Buffer[hu_track + 3];
 
 					//	d2 = 0x2380, 320KB  d2hc = 0x12,00
 					//  d2 [0x003] : 0x01
 					//     [0x004] : 0x10
 
-					if (mc167 == 1 && byte167[hu_track + 4] == 0x10) {
+					if (sector_size_code == 1 && disk.Buffer[hu_track + 4] == 0x10) {
 						this.diskInfo.DiskMedia = 0x16;
 						this.diskInfo.MaxFile = 80;
 						this.diskInfo.MaxCluster = 80;
@@ -141,8 +134,8 @@ namespace test_HuExploer4
 
 					//	d2 = 0x2d02
 					// [ 0x2D0 ] [0x2] [  0x9]
-					} else if (mc167 == 2 && byte167[hu_track + 4] == 0x09) {
-						MachineSectorSize = 720;
+					} else if (sector_size_code == 2 && disk.Buffer[hu_track + 4] == 0x09) {
+						SectorCount = 720;
 
 						this.diskInfo.DiskMedia = 0x1A;
 						this.diskInfo.MaxTracks = 80;
@@ -163,43 +156,39 @@ namespace test_HuExploer4
 						ShowOpenErrorDialog ();
 						return;
 					}
-				} else if (diskmedia2d == 34 || diskmedia2d == 66) {
+				} else if (media == 34 || media == 66) {
 					hu_track = 704;
-					byte167 = disk.Buffer;
-
 					//	[704] jump命令?
-					if (byte167 [704] == 235) {
-						diskinfo2d.DiskMedia = (byte) (diskmedia2d | 8);
+					if (disk.Buffer [704] == 235) {
+						diskInfo.DiskMedia = (byte) (media | 8);
 
-						MachineSectorSize = (ushort) BitConverter.ToUInt16 (disk.Buffer, 723);
+						SectorCount = BitConverter.ToUInt16 (disk.Buffer, 723);
 
-						this.disk.NumberOfSectorsInCluster = (byte) this.disk.Buffer [717];
+						this.disk.NumberOfSectorsInCluster = this.disk.Buffer [717];
 
-						this.diskInfo.SectorSize = (ushort) BitConverter.ToUInt16 (disk.Buffer, 715);
+						this.diskInfo.SectorSize = BitConverter.ToUInt16 (disk.Buffer, 715);
 						this.diskInfo.ClusterSize = (disk.Buffer [717] * this.diskInfo.SectorSize);
 						this.disk.NumberOfEntryInSector = diskInfo.SectorSize / 32;
 
 						//   1seg の 一番端、真ん中、真ん中以外かをみて、
 						//   SecPerTrck = 16, 8, 9,
 
-						this.diskInfo.SectorPerTrack = (ushort) (BitConverter.ToUInt16 (disk.Buffer, 728));
-						this.diskInfo.MaxTracks = MachineSectorSize / this.diskInfo.SectorPerTrack;
+						this.diskInfo.SectorPerTrack = BitConverter.ToUInt16 (disk.Buffer, 728);
+						this.diskInfo.MaxTracks = SectorCount / this.diskInfo.SectorPerTrack;
 
 						this.disk.CurrentCluster = 0;
 
-						this.disk.NumberOfFatUseSector = (ushort) BitConverter.ToUInt16 (disk.Buffer, 726);
+						this.disk.NumberOfFatUseSector = BitConverter.ToUInt16 (disk.Buffer, 726);
 
 						if (Unlock2DD2HD == false) {
 							MessageBox.Show ("2DDまたは2HDのFAT12フォーマットディスクは閲覧のみです",
 								"ディスクイメージを開く", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 							diskInfo.ViewOnlyFlag = true;
 						}
-					} else if (diskmedia2d == 0x42) {
+					} else if (media == 0x42) {
 					
-						hu_track = (int) 688;
-						byte[] byte2 = disk.Buffer;
-
-						if (byte2 [691] == 1 && byte2 [692] == 0x1A) {
+						hu_track = 688;
+						if (disk.Buffer [691] == 1 && disk.Buffer [692] == 0x1A) {
 							diskInfo.DiskMedia = 70;
 							diskInfo.MaxFile = 250;
 							diskInfo.MaxCluster = 250;
@@ -216,16 +205,16 @@ namespace test_HuExploer4
 				}
 				// ---------------
 
-				diskmedia2d = diskinfo2d.DiskMedia;
+				media = diskInfo.DiskMedia;
 
-				if (diskmedia2d != 21) {
+				if (media != 21) {
 
 					int index_pos = 0;
 
 					if (0 < diskInfo.MaxTracks) {
-						int index36 = 32;
+						int track_table_pos = 32;
 						do {
-							diskInfo.TrackIndex [index_pos] = BitConverter.ToUInt32 (disk.Buffer, index36);
+							diskInfo.TrackIndex [index_pos] = BitConverter.ToUInt32 (disk.Buffer, track_table_pos);
 							track_index = this.diskInfo.TrackIndex [index_pos];
 
 							if (track_index > this.diskInfo.Size - 4 || 1 > track_index) {
@@ -234,10 +223,10 @@ namespace test_HuExploer4
 								return;
 							}
 
-							all_sector_size |= (byte) (disk.Buffer [(int) track_index + 3]);
+							all_sector_size |= disk.Buffer [(int) track_index + 3];
 
 							index_pos++;
-							index36 += 4;
+							track_table_pos += 4;
 						} while (index_pos < diskInfo.MaxTracks);
 					}
 
@@ -249,9 +238,9 @@ namespace test_HuExploer4
 						return;
 					}
 
-					diskmedia2d = diskInfo.DiskMedia;
+					media = diskInfo.DiskMedia;
 
-					if ((diskmedia2d & 0x0c) == 0) {
+					if ((media & 0x0c) == 0) {
 						MessageBox.Show ("非対応フォーマット\n(対応フォーマットはHuBASICかFAT12です)",
 							"ディスクイメージを開く", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						return;
@@ -259,39 +248,37 @@ namespace test_HuExploer4
 
 				} // 327680
 
-				if (diskmedia2d == 26 && disk.Buffer [1232] != 0xfd) {
+				if (media == 26 && disk.Buffer [1232] != 0xfd) {
 					MessageBox.Show ("FAT12のメディア情報が不正です", "ディスクイメージを開く", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					return;
 				}
 
 				//--------------------------
 
-				if ((diskmedia2d & 4) != 0) {
-					if ((diskmedia2d & 0x10) != 0) {
+				if ((media & 4) != 0) {
+					if ((media & 0x10) != 0) {
 						hu_track = GetIndexFromTrackAndSector (0, 0x0f) + 0x50;
 
-						entry_postion = hu_track + 0x30;
+						entry_position = hu_track + 0x30;
 
-					} else if ((diskmedia2d & 0x40) != 0) {
+					} else if ((media & 0x40) != 0) {
 						hu_track = GetIndexFromTrackAndSector (1, 4) + 122;
 
-						entry_postion = hu_track + 5;
+						entry_position = hu_track + 5;
 					}
 
-					if (hu_track < entry_postion) {
-						byte167 = disk.Buffer;
-
+					if (hu_track < entry_position) {
 						do {
 							index = hu_track;
 
-							if (byte167 [index] != 143) {
+							if (disk.Buffer [index] != 143) {
 								MessageBox.Show ("非対応フォーマット\n(対応フォーマットはHuBASICかFAT12です)",
 									"ディスクイメージを開く", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 								return;
 							}
 
 							++hu_track;
-						} while (hu_track < entry_postion);
+						} while (hu_track < entry_position);
 									
 					}
 
@@ -341,17 +328,16 @@ namespace test_HuExploer4
 					this.disk.MarkEntryEnd = 0;
 
 					if (diskInfo.DiskMedia != 26) {
-						this.diskInfo.EntryStartSector = (int) BitConverter.ToUInt16 (disk.Buffer, 718) + this.disk.Buffer [720] * this.disk.NumberOfFatUseSector;
+						this.diskInfo.EntryStartSector = BitConverter.ToUInt16 (disk.Buffer, 718) + this.disk.Buffer [720] * this.disk.NumberOfFatUseSector;
 
 						diskInfo.TrackSize = diskInfo.SectorPerTrack * diskInfo.SectorSize;
 
-						int SecSize = this.diskInfo.SectorSize;
-						this.disk.NumberOfRootEntrySpreadSector = (SecSize - 1 + ((int) BitConverter.ToUInt16 (disk.Buffer, 721)) * 32) / SecSize;
+						this.disk.NumberOfRootEntrySpreadSector = (this.diskInfo.SectorSize - 1 + BitConverter.ToUInt16 (disk.Buffer, 721) * 32) / this.diskInfo.SectorSize;
 					}
 
 					diskInfo.FirstDataSector = this.diskInfo.EntryStartSector + this.disk.NumberOfRootEntrySpreadSector;
 
-					this.diskInfo.MaxFile = (MachineSectorSize - diskInfo.FirstDataSector) / disk.NumberOfSectorsInCluster;
+					this.diskInfo.MaxFile = (SectorCount - diskInfo.FirstDataSector) / disk.NumberOfSectorsInCluster;
 					this.diskInfo.MaxCluster = this.diskInfo.MaxFile + 2;
 					diskInfo.MaxSize = this.diskInfo.ClusterSize * this.diskInfo.MaxCluster;
 				}
@@ -359,9 +345,9 @@ namespace test_HuExploer4
 				if (diskInfo.DiskMedia != 0x15) {
 					disk.addSector = 16;
 
-					diskmedia2d = diskInfo.DiskMedia;
+					media = diskInfo.DiskMedia;
 
-					switch (diskmedia2d) {
+					switch (media) {
 					case 22:
 						this.disk.FatIndex = GetIndexFromTrackAndSector (0, 0x0f);
 						this.diskInfo.RootDirIndex = GetIndexFromTrackAndSector (1, 1);
@@ -373,25 +359,21 @@ namespace test_HuExploer4
 					default:
 						
 
-						if ((diskmedia2d & 8) != 0) {
+						if ((media & 8) != 0) {
 
 							this.disk.FatIndex = GetIndexFromTrackAndSector (0, 2);
 
-							DiskInfo di3 = this.diskInfo;
-
-							if (di3.DiskMedia == 26) {
-								hu_sec_size = 0;
-								hu_sec_n = 6;
+							if (diskInfo.DiskMedia == 26) {
+								root_track = 0;
+								root_sector = 6;
 							} else {
-								byte[] byte5 = disk.Buffer;
+								SectorCount = (ushort) (disk.Buffer [718] + disk.Buffer [726] * disk.Buffer [720] + 1);
 
-								MachineSectorSize = (ushort) ((int) byte5 [718] + ((int) byte5 [726] * (int) byte5 [720]) + 1);
-
-								hu_sec_size = MachineSectorSize / di3.SectorPerTrack;
-								hu_sec_n = MachineSectorSize % di3.SectorPerTrack;
+								root_track = SectorCount / diskInfo.SectorPerTrack;
+								root_sector = SectorCount % diskInfo.SectorPerTrack;
 							}
 
-							diskInfo.RootDirIndex = GetIndexFromTrackAndSector (hu_sec_size, hu_sec_n);
+							diskInfo.RootDirIndex = GetIndexFromTrackAndSector (root_track, root_sector);
 						}
 
 						break;
@@ -404,31 +386,27 @@ namespace test_HuExploer4
 
 				disk.CurrentDirIndex = cluster_to_index (disk.CurrentCluster);
 
-				Disk dd2 = this.disk;
-
-				if ((dd2.FatIndex == -1) || (dd2.CurrentDirIndex == -1)) {
+				if ((disk.FatIndex == -1) || (disk.CurrentDirIndex == -1)) {
 					イメージを閉じるCToolStripMenuItem_Click (this, EventArgs.Empty);
 					return;
 				}
 
-				disktop.Tag = dd2.CurrentCluster;
+				disktop.Tag = disk.CurrentCluster;
 
 				diskInfo.RootDirCluster = disk.CurrentCluster;
-
-				DiskInfo di4 = this.diskInfo;
 
 				int firstsector;
 				int firsttrk;
 
-				diskmedia2d = di4.DiskMedia;
+				media = diskInfo.DiskMedia;
 
-				if ((diskmedia2d & 8) != 0) {
+				if ((media & 8) != 0) {
 					firstsector = 2;
 					firsttrk = 0;
-				} else if (diskmedia2d == 22) {
+				} else if (media == 22) {
 					firstsector = 15;
 					firsttrk = 0;
-				} else if (diskmedia2d == 70) {
+				} else if (media == 70) {
 					firstsector = 3;
 					firsttrk = 1;
 				} else {
@@ -436,19 +414,16 @@ namespace test_HuExploer4
 					firstsector = 15;
 				}
 
-				dd2 = this.disk;
-
-				ulong f_len = (ulong)(dd2.NumberOfFatUseSector * di4.SectorSize);
-				dd2.FatBuffer = new byte[f_len];
+				disk.FatBuffer = new byte[disk.NumberOfFatUseSector * diskInfo.SectorSize];
 
 				if (diskInfo.DiskMedia != 21) {
 					// エントリーセクタ-->FATテーブル切り出し終了地点
 					int fatsec_index = 0;
 
 					int true_index;
-					int loopend2 = this.disk.NumberOfFatUseSector;
+					int sectors_left = this.disk.NumberOfFatUseSector;
 
-					while (loopend2 > 0) {
+					while (sectors_left > 0) {
 						true_index = GetIndexFromTrackAndSector (firsttrk, firstsector);
 
 						if (true_index == -1) {
@@ -456,31 +431,23 @@ namespace test_HuExploer4
 							return;
 						}
 
-						if (true_index < 12 || true_index + di4.SectorSize > this.disk.Buffer.Length)
+						if (true_index < 12 || true_index + diskInfo.SectorSize > this.disk.Buffer.Length)
 							return;
 
-						dd2 = this.disk;
-
-						Buffer.BlockCopy (dd2.Buffer, true_index, dd2.FatBuffer, fatsec_index, di4.SectorSize);
+						Buffer.BlockCopy (disk.Buffer, true_index, disk.FatBuffer, fatsec_index, diskInfo.SectorSize);
 
 						firstsector++;
 
-						dd2 = this.disk;
-
-						if (firstsector > dd2.Buffer [(true_index - 12)]) {
+						if (firstsector > disk.Buffer [(true_index - 12)]) {
 							firstsector = 1;
 							firsttrk++;
 						}
 
-						fatsec_index = di4.SectorSize + fatsec_index;
-						loopend2 = loopend2 - 1;
+						fatsec_index = diskInfo.SectorSize + fatsec_index;
+						sectors_left = sectors_left - 1;
 					}
 				} else {
-					dd2 = this.disk;
-
-					int f_sec = dd2.FatIndex;
-
-					Buffer.BlockCopy (dd2.Buffer, f_sec, dd2.FatBuffer, 0, 512);
+					Buffer.BlockCopy (disk.Buffer, disk.FatIndex, disk.FatBuffer, 0, 512);
 				}
 
 				disktop.Tag = disk.CurrentCluster;
@@ -526,14 +493,13 @@ namespace test_HuExploer4
 
 		private void Hu_Entry_get(int offset, TreeNode parent_node)
 		{
-            int ext_liststoreIty=0;
+            int image_index=0;
             byte hu_header_byte;
             string ext_string = null;
             ListViewItem item;
             ushort hu_size;
             ushort hu_address;
             int hu_cluster;
-            Disk dd;
             string hu_name = null;
             TreeNode new_node;
             bool entry_end = false;
@@ -582,17 +548,17 @@ namespace test_HuExploer4
                         if ((hu_header_byte & 1) != 0)
                         {
                             ext_string = "Bin";
-                            ext_liststoreIty = 1;
+                            image_index = 1;
                         }
                         if ((hu_header_byte & 2) != 0)
                         {
                             ext_string = "Bas";
-                            ext_liststoreIty = 2;
+                            image_index = 2;
                         }
                         if ((hu_header_byte & 4) != 0)
                         {
                             ext_string = "Asc";
-                            ext_liststoreIty = 3;
+                            image_index = 3;
                         }
 
                         offset = offset + 1;	//	次のバイト
@@ -600,7 +566,7 @@ namespace test_HuExploer4
 
                         offset = offset + 17;
 
-                        hu_size = (ushort) BitConverter.ToUInt16 (disk.Buffer, offset); // 2 バイト
+                        hu_size = BitConverter.ToUInt16 (disk.Buffer, offset); // 2 バイト
 
                         offset = offset + 2;
 
@@ -611,8 +577,6 @@ namespace test_HuExploer4
                         //--timestamp
 
                         ushort timestamp;
-                        byte[] byte1;
-
                         timestamp = BitConverter.ToUInt16 (disk.Buffer, offset); // 2 バイト
 
                         offset = offset + 2;
@@ -623,13 +587,11 @@ namespace test_HuExploer4
 
                         // -- weekday --
 
-                        byte1 = disk.Buffer;
-
-                        string str = GetWeekOfDay ((byte) (byte1 [offset] & 15));
+                        string week_day = GetWeekOfDay ((byte) (disk.Buffer [offset] & 15));
 
                         offset = offset + 4;
 
-                        hu_cluster = byte1 [(offset + 1)] + byte1 [(offset + 2)] * 128;
+                        hu_cluster = disk.Buffer [(offset + 1)] + disk.Buffer [(offset + 2)] * 128;
 
                         offset = offset + 2;
 
@@ -639,11 +601,11 @@ namespace test_HuExploer4
 								ext_string = "<DIR>";
 
 								hu_size = 4096;
-								ext_liststoreIty = 4;
+								image_index = 4;
 							}
 
 							if ((hu_header_byte & 16) != 0) {
-								ext_liststoreIty += 5;
+								image_index += 5;
 							}
 
 							if ( ((hu_header_byte & 128) != 0 ) && ( !HuDirectory ) ) {
@@ -688,7 +650,7 @@ namespace test_HuExploer4
 						}
 
 
-                        item = new ListViewItem (hu_name, ext_liststoreIty);
+                        item = new ListViewItem (hu_name, image_index);
 
                         if ((hu_header_byte & 128) != 0){
                             item.SubItems.Add (""); // ディレクトリだったら ""
@@ -697,8 +659,8 @@ namespace test_HuExploer4
                         }
 
                         item.SubItems.Add (ext_string);	//	拡張子 " lis"
-												item.SubItems.Add (hu_time.ToString());
-												item.SubItems.Add (str.ToString());
+												item.SubItems.Add (hu_time);
+												item.SubItems.Add (week_day);
 												item.SubItems.Add (String.Format (disk.AdressPrintFormat, hu_address));
 												item.SubItems.Add (String.Format (disk.AdressPrintFormat, timestamp));
 												item.SubItems.Add (String.Format (disk.AdressPrintFormat, hu_cluster));
@@ -708,11 +670,9 @@ namespace test_HuExploer4
 
 												offset = offset + 1;
 
-                        dd = disk;
-                        dd.UsedBytes = hu_size + dd.UsedBytes;
+                        disk.UsedBytes = hu_size + disk.UsedBytes;
 
-                        dd = disk;
-                        dd.UsedClusters = ((hu_size - 1 >> 12) + dd.UsedClusters) + 1;
+                        disk.UsedClusters = ((hu_size - 1 >> 12) + disk.UsedClusters) + 1;
                     }
 
                     entry_num += 1;
@@ -743,28 +703,27 @@ namespace test_HuExploer4
 		{
 			StringBuilder stringBuilder = new StringBuilder (26);
 
-			int second1 = disk.Buffer [index];
+			int year = disk.Buffer [index];
 			index = index + 1;
 
-			byte[] byte10 = disk.Buffer;
-			int minute1 = (int) byte10 [index];
+			int month = disk.Buffer [index];
 			index = index + 1;
 
-			int hour1 = (int) byte10 [index];
+			int day = disk.Buffer [index];
 			index = index + 1;
 
-            int hour2 = (int)byte10[index];
-            int minute2 = (int)byte10[index + 1];
+            int hour = disk.Buffer[index];
+            int minute = disk.Buffer[index + 1];
 
 			stringBuilder.Length = 0;
 
-			if (((second1 + 126) & 0xff) > 23) {
+			if (((year + 126) & 0xff) > 23) {
 				stringBuilder.Append ("20");
 			} else {
 				stringBuilder.Append ("19");
 			}
 
-			stringBuilder.Append (String.Format ("{0,2:X2}", second1)).Append ("/").Append (String.Format ("{0,2:D2}", minute1 >> 4)).Append ("/").Append (String.Format ("{0,2:X2}", hour1)).Append (" ").Append (Convert.ToString (hour2, 16)).Append (":").Append (Convert.ToString (minute2, 16)).Append (":00");
+			stringBuilder.Append (String.Format ("{0,2:X2}", year)).Append ("/").Append (String.Format ("{0,2:D2}", month >> 4)).Append ("/").Append (String.Format ("{0,2:X2}", day)).Append (" ").Append (Convert.ToString (hour, 16)).Append (":").Append (Convert.ToString (minute, 16)).Append (":00");
 
 			return stringBuilder.ToString ();
 		}
@@ -776,95 +735,92 @@ namespace test_HuExploer4
 
 			int cluster_n;
 
-			int hu_fat;
+			int last_byte;
 
 			int[] hu_trk_sec;
 
-			byte byte160 = (byte)(hu_cluster & 0x7f);
-			byte byte161 = (byte)(hu_cluster >> 0x7);
-			int byte164_2afc = 0;
-			int sum16 = 0;
+			byte fat_low = (byte)(hu_cluster & 0x7f);
+			byte fat_high = (byte)(hu_cluster >> 0x7);
+			int fat_page = 0;
+			int count = 0;
 
             while (true)
 			{
-                cluster_n = (((int)byte161) * 0x80) + (int)byte160;
+                cluster_n = fat_high * 0x80 + fat_low;
 
-				byte160 = Buffer.GetByte(disk.FatBuffer, byte160 + byte164_2afc);
-				byte161 = Buffer.GetByte(disk.FatBuffer, byte164_2afc + byte160 + 0x80);
+				fat_low = Buffer.GetByte(disk.FatBuffer, fat_low + fat_page);
+				fat_high = Buffer.GetByte(disk.FatBuffer, fat_page + fat_low + 0x80);
 
-				if ((int)byte161 == 0x8f)
+				if (fat_high == 0x8f)
 				{
-					byte161 = 0;
+					fat_high = 0;
 				}
 
-				int byte164;
-				if ((int)byte161 == 0x1)
+				if (fat_high == 0x1)
 				{
-					byte164 = 0x80;
+					fat_page = 0x80;
 				}
 				else
 				{
-					byte164 = 0;
+					fat_page = 0;
 				}
 
-				byte164_2afc = byte164;
-
-				if ((int)(byte160 + byte161) == 0)
+				if (fat_low + fat_high == 0)
 				{
 					return 0;
 				}
 				else
 				{
 					hu_size_calcd = hu_size_calcd + 0x1000;
-					sum16 = sum16 + 1;
-					if (sum16 > diskInfo.MaxCluster)
+					count = count + 1;
+					if (count > diskInfo.MaxCluster)
 					{
-						sum16 = 0;
+						count = 0;
 						break;
 					}
 
-					if ((byte160 & 0x80) != 0)
+					if ((fat_low & 0x80) != 0)
 						break;
 				}
 			}
 
-			if (sum16 == 0) {
+			if (count == 0) {
 				MessageBox.Show ("クラスタチェーンがループしています\nディスクイメージの閲覧のみ許可します。",
 					"", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				diskInfo.ViewOnlyFlag = true;
 				return 0;
 			}
 
-			hu_size_calcd = (byte160 - 127) * 256 + hu_size_calcd;
+			hu_size_calcd = (fat_low - 127) * 256 + hu_size_calcd;
 
 			hu_trk_sec = GetTrackAndSectorAndFromCluster (cluster_n);
 
-			hu_trk_sec [1] = (byte160 & 0x7f) + hu_trk_sec [1];
+			hu_trk_sec [1] = (fat_low & 0x7f) + hu_trk_sec [1];
 
 			if (hu_trk_sec [1] > disk.NumberOfSectorsInCluster) {
 				hu_trk_sec [0] = hu_trk_sec [0] + 1;
 				hu_trk_sec [1] = hu_trk_sec [1] - disk.NumberOfSectorsInCluster;
 			}
 
-			hu_fat = GetIndexFromTrackAndSector (hu_trk_sec [0], hu_trk_sec [1]) + 255;
+			last_byte = GetIndexFromTrackAndSector (hu_trk_sec [0], hu_trk_sec [1]) + 255;
 		
 			if ((hu_type & 0x06) != 0) {
 
-                sum16 = 0;
-				int index2 = hu_fat;
+                count = 0;
+				int index2 = last_byte;
 
 				while (Buffer.GetByte (disk.Buffer, index2) != 0x1a) {
-					sum16 = sum16 + 1;
+					count = count + 1;
 					index2 = index2 - 1;
 
-					if (sum16 >= 256)
+					if (count >= 256)
 						break;
 				}
 
-				if (sum16 == 256)
-					sum16 = 0;
+				if (count == 256)
+					count = 0;
 
-				hu_size_calcd = hu_size_calcd - sum16;
+				hu_size_calcd = hu_size_calcd - count;
 			}
 
 			return hu_size_calcd;
@@ -886,41 +842,35 @@ namespace test_HuExploer4
 		{
 			uint LOS_size = 0, LOSAdress = 0, LOSAdress2 = 0;
 
-			bool losflag=true;
-
             int entry_position;
             int entry_start;
 
             ListViewItem item;
 
             byte losheaderbyte;
-			Disk dd;
 			string ext_string=null;
 
 			ushort losCluster;
 			TreeNode new_node;
 
-			ushort MachineClusterSize;
+			int sector_count;
 			int sec_index;
 			int n_entry;
 			string LOS_name = null;
 			byte losheaderbyte2;
 			byte losheaderbyte3;
-			byte[] byte16;
-			int hoge;
+			int image_index;
 			string LOS_Timestamp;
 			bool entry_end = false;
 
 			ArrayList listView_Item = new ArrayList();
 
-			string str19 = "---";
-
 			if (cluster_n != 0) {
-				MachineClusterSize = (ushort)disk.NumberOfSectorsInCluster;
+				sector_count = disk.NumberOfSectorsInCluster;
 
 				GetFatDosValueFromCluster (cluster_n);
 			} else {
-				MachineClusterSize = (ushort)disk.NumberOfRootEntrySpreadSector;
+				sector_count = disk.NumberOfRootEntrySpreadSector;
 			}
 
 			bool LosDirectory = false;
@@ -939,13 +889,12 @@ namespace test_HuExploer4
 				sec_index = 0;
 
 				//  Number of entry spread per sector
-				if (0 < MachineClusterSize) {
+				if (0 < sector_count) {
 					
 					do {
 						n_entry = 0;
 
-						dd = disk;
-						if (0 < dd.NumberOfEntryInSector) {
+						if (0 < disk.NumberOfEntryInSector) {
 							
 							do {
 								losheaderbyte = disk.Buffer [entry_position];
@@ -967,7 +916,7 @@ namespace test_HuExploer4
 
 									entry_position = entry_position + 1;
 
-									if (fAT12をLosAngelsとして開くToolStripMenuItem.Checked == losflag) {
+									if (fAT12をLosAngelsとして開くToolStripMenuItem.Checked) {
 
 										LOSAdress = (uint)GetLosAdress (entry_position);
 
@@ -976,9 +925,7 @@ namespace test_HuExploer4
 
 										entry_position = entry_position + 4;
 
-										byte16 = disk.Buffer;
-
-										losheaderbyte3 = byte16 [entry_position];
+										losheaderbyte3 = disk.Buffer [entry_position];
 
 										entry_position = entry_position + 1;
 
@@ -1006,28 +953,28 @@ namespace test_HuExploer4
 									if (losheaderbyte2 != 0) {
 										ext_string = "<DIR>";
 										LOS_size = 1024;
-										hoge = 4;
+										image_index = 4;
 									} else {
-										hoge = 0;
+										image_index = 0;
 
-										if ((byte)(losheaderbyte & 4) != 0) {
+										if ((losheaderbyte & 4) != 0) {
 											ext_string = "システム ファイル";
-										} else if (losheaderbyte3 == 160 && fAT12をLosAngelsとして開くToolStripMenuItem.Checked == losflag) {
+										} else if (losheaderbyte3 == 160 && fAT12をLosAngelsとして開くToolStripMenuItem.Checked) {
 											ext_string = "LAバイナリ";
 										} else {
 											ext_string = "ファイル";
 										}
 									}
 
-									if ((byte)(losheaderbyte & 2) != 0) {
-										hoge += 5;
+									if ((losheaderbyte & 2) != 0) {
+										image_index += 5;
 									}
 
 									if (losheaderbyte == 16) {
 										if (!LosDirectory && disk.Buffer [entry_position - 28] != 46) {
 											new_node = new TreeNode (LOS_name, 0, 1);
 											new_node.Tag = (int)losCluster;
-											sub_directory_get (new_node, cluster_to_index ((int)losCluster));
+											sub_directory_get (new_node, cluster_to_index (losCluster));
 
 											parent_node.Nodes.Add (new_node);
 										}
@@ -1035,7 +982,7 @@ namespace test_HuExploer4
 										LOS_size = BitConverter.ToUInt32 (disk.Buffer, entry_position);
 									}
 									
-									item = new ListViewItem (LOS_name, hoge);
+									item = new ListViewItem (LOS_name, image_index);
 
 									if (losheaderbyte2 != 0) {
 										item.SubItems.Add ("");
@@ -1044,10 +991,10 @@ namespace test_HuExploer4
 									}
 
 									item.SubItems.Add (ext_string);
-									item.SubItems.Add (LOS_Timestamp.ToString ());
-									item.SubItems.Add (str19);
+									item.SubItems.Add (LOS_Timestamp);
+									item.SubItems.Add ("---");
 
-									if (fAT12をLosAngelsとして開くToolStripMenuItem.Checked == losflag) {
+									if (fAT12をLosAngelsとして開くToolStripMenuItem.Checked) {
 										item.SubItems.Add (String.Format (disk.AdressPrintFormat, LOSAdress));
 										item.SubItems.Add (String.Format (disk.AdressPrintFormat, LOSAdress2));
 									} else {
@@ -1061,11 +1008,9 @@ namespace test_HuExploer4
 									listView1.Items.Add (item);
 
 									entry_position = entry_position + 4;
-									dd = disk;
-									dd.UsedBytes = dd.UsedBytes + (int)LOS_size;
+									disk.UsedBytes = disk.UsedBytes + (int)LOS_size;
 
-									dd = disk;
-									dd.UsedClusters = ((int)LOS_size - 1 >> 10) + dd.UsedClusters + 1;
+									disk.UsedClusters = ((int)LOS_size - 1 >> 10) + disk.UsedClusters + 1;
 
 								}
 
@@ -1075,9 +1020,7 @@ namespace test_HuExploer4
 								}
 
 								++n_entry;
-
-								dd = disk;
-							} while (n_entry < dd.NumberOfEntryInSector);
+							} while (n_entry < disk.NumberOfEntryInSector);
 						}
 
 						if (entry_end || LOSAdress == 0xffffffff || LOSAdress2 == 0xffffffff)
@@ -1086,7 +1029,7 @@ namespace test_HuExploer4
 						entry_position = entry_position + 16;
 
 						++sec_index;
-					} while (sec_index < MachineClusterSize);
+					} while (sec_index < sector_count);
 				}
 
 				if (entry_end)
