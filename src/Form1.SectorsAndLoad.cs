@@ -19,33 +19,33 @@ namespace test_HuExploer4
 			StringBuilder timeData = new StringBuilder(26);
 			buffer = disk.Buffer;
 			byte byte0 = buffer[index];
-			uint HHmmss,yyyy,dd,MM,millisec;
-			uint ss = (byte0 & 0x1fu) << 1 ; // Byte 0 bit4-0, in 2-second units
+			uint hour,year,month,day,minute;
+			uint second = (byte0 & 0x1fu) << 1 ; // Byte 0 bit4-0, in 2-second units
 			index++;
-			millisec = ((((uint)buffer[index]) << 3) | (((uint)byte0) >> 5)) & 63 ;
+			minute = ((((uint)buffer[index]) << 3) | (((uint)byte0) >> 5)) & 63 ;
 			pos = index;
-			HHmmss = ((uint)buffer[pos] >> 3) ; // Byte 1 bit7-3
+			hour = ((uint)buffer[pos] >> 3) ; // Byte 1 bit7-3
 			pos++;
 			byte byte2 = buffer[pos];
-			MM = (byte2 & 0x1fu) ;  // Byte 2 bit4-0
+			day = (byte2 & 0x1fu) ;  // Byte 2 bit4-0
 			byte byte3 = buffer[pos+1];
-			dd = ((((uint)byte3) << 3)|(((uint)byte2)>>5)) & 0x0f ; // Byte 2 bit7-5, Byte 3 bit0
+			month = ((((uint)byte3) << 3)|(((uint)byte2)>>5)) & 0x0f ; // Byte 2 bit7-5, Byte 3 bit0
 			// The year is an offset from 1980 in the top 7 bits of byte 3: byte3 = 0x5A gives 45 +
 			// 1980 = 2025.
-			yyyy = (((uint)byte3)>>1) + 1980; // Byte 3 bit1-7
+			year = (((uint)byte3)>>1) + 1980; // Byte 3 bit1-7
 
 			timeData.Length = 0;
-			timeData.Append(String.Format("{0,4:D2}", yyyy))
+			timeData.Append(String.Format("{0,4:D2}", year))
 					.Append("/")
-					.Append(String.Format("{0,2:D2}", dd))
+					.Append(String.Format("{0,2:D2}", month))
 					.Append("/")
-					.Append(String.Format("{0,2:D2}", MM))
+					.Append(String.Format("{0,2:D2}", day))
 					.Append(" ")
-					.Append(String.Format("{0,2:D2}", HHmmss))
+					.Append(String.Format("{0,2:D2}", hour))
 					.Append(":")
-					.Append(String.Format("{0,2:D2}", millisec))
+					.Append(String.Format("{0,2:D2}", minute))
 					.Append(":")
-					.Append(String.Format("{0,2:D2}", ss));
+					.Append(String.Format("{0,2:D2}", second));
 
 			return( timeData.ToString());
 		}
@@ -252,15 +252,14 @@ namespace test_HuExploer4
 			byte sectorsInTrack;
 			byte[] buffer;
 			byte media;
-			DiskInfo info = diskInfo;
-			media = info.DiskMedia;
+			media = diskInfo.DiskMedia;
 			if(media == 0x15)
 			{
 				// Media 0x15 is read as a flat image of 16 sectors of 256 bytes per track, with
 				// sectors counted from 1: track 1, sector 1 gives (16 + 1) * 256 - 256 = 4096.
 				return((track_n * 16 + sector_n)*256-256);
 			}
-			curindex = (int)info.TrackIndex[track_n];
+			curindex = (int)diskInfo.TrackIndex[track_n];
 			// Track 0 of media with both bits 0x08 and 0x10 set searches 9 sectors; everywhere
 			// else the count comes from header byte 4.
 			if((media & 8+16)!=8+16 || track_n != 0)
@@ -304,15 +303,11 @@ namespace test_HuExploer4
 		private int[] GetTrackAndSectorAndFromCluster(int cluster)
 		{
 			int[] track_sector = new int[2];
-			DiskInfo info;
-			info = diskInfo;
-			int mediaValue;
 			int sectorCounter ;
 			int adjust;
 			byte media ;
-			media = info.DiskMedia;
-			mediaValue = media;
-			switch(mediaValue)
+			media = diskInfo.DiskMedia;
+			switch(media)
 			{
 				// These media map one cluster to one whole track, starting at sector 1.
 				case 0x15:
@@ -332,7 +327,7 @@ namespace test_HuExploer4
 						// Clusters form a flat byte offset with 6656 bytes per track: ClusterSize
 						// 1024 and cluster 10 give offset 10240, track 1, remainder 3584, and with
 						// 1024-byte sectors, sector 3 + 1 = 4.
-						adjust = info.ClusterSize * cluster;
+						adjust = diskInfo.ClusterSize * cluster;
 						track_sector[0] = adjust / 6656;
 						track_sector[1] = (adjust % 6656)/diskInfo.SectorSize ;
 						track_sector[1]++;
@@ -348,14 +343,14 @@ namespace test_HuExploer4
 							// the directory area.
 							if(cluster != 0)
 							{
-								sectorCounter = disk.NumberOfSectorsInCluster * (cluster-2) + info.FirstDataSector;
+								sectorCounter = disk.NumberOfSectorsInCluster * (cluster-2) + diskInfo.FirstDataSector;
 							}
 							else
 							{
-								sectorCounter = info.EntryStartSector;
+								sectorCounter = diskInfo.EntryStartSector;
 							}
 							// Sectors are counted from 1, hence the increment after the modulo.
-							track_sector[0] = (sectorCounter)/info.SectorPerTrack;
+							track_sector[0] = (sectorCounter)/diskInfo.SectorPerTrack;
 							track_sector[1] = (sectorCounter)% diskInfo.SectorPerTrack;
 							track_sector[1]++;
 						}
@@ -366,9 +361,7 @@ namespace test_HuExploer4
 		}
 		private int cluster_to_index(int cluster)
 		{
-			int[] track_sector;
-			track_sector = new int[2];
-			track_sector = GetTrackAndSectorAndFromCluster(cluster);
+			int[] track_sector = GetTrackAndSectorAndFromCluster(cluster);
 
 			return GetIndexFromTrackAndSector(track_sector[0],track_sector[1]);
 		}
@@ -449,13 +442,10 @@ namespace test_HuExploer4
 			int cluster;
 			int used;
 			int usedCount =0;
-			DiskInfo info;
-			DiskInfo info2;
-			info = diskInfo;
 
 			if((diskInfo.DiskMedia & (byte)(0x04)) != 0 )
 			{
-				for(cluster = 0; cluster < info.MaxCluster ; cluster ++ )
+				for(cluster = 0; cluster < diskInfo.MaxCluster ; cluster ++ )
 				{
 					if(GetFatHuValueFromCluster(cluster) == 0)
 					{
@@ -485,11 +475,10 @@ namespace test_HuExploer4
 				}
 			}
 
-			info2 = diskInfo;
 			// Free bytes are MaxSize minus used clusters times ClusterSize.
 			toolStripStatusLabel3.Text = String.Format("空きディスク領域: {0:N0} Clusters ({1:N0} Byte )",
-			(info2.MaxCluster - usedCount),
-			(info2.MaxSize - info2.ClusterSize * usedCount));
+			(diskInfo.MaxCluster - usedCount),
+			(diskInfo.MaxSize - diskInfo.ClusterSize * usedCount));
 		}
 
 		private void イメージを閉じるCToolStripMenuItem_Click(object sender, System.EventArgs e)
@@ -565,7 +554,6 @@ namespace test_HuExploer4
 
 		private void Form1_Load(object sender, System.EventArgs e)
 		{
-			bool is_true = true;
 			AppConfig config;
 			string[] args;
 			int viewMode;
@@ -576,7 +564,6 @@ namespace test_HuExploer4
 			string filename; // 設定ファイルから
 
 			string tempPath = System.IO.Path.GetTempPath();
-			tempFolderPath = tempPath;
 			tempFolderPath = tempPath + "\\";
 			// Each run gets its own randomly named folder under the system temp path.
 			string tempFileName = tempFolderPath + System.IO.Path.GetRandomFileName();
@@ -717,11 +704,11 @@ namespace test_HuExploer4
 				toolStripMenuItem6.Visible = false;
 				binにアドレスヘッダをToolStripMenuItem.Checked =false ;
 			}
-			if(config.maximize == is_true)
+			if(config.maximize)
 			{
 				WindowState = FormWindowState.Maximized;
 			}
-			if(アドレスの16進数表示ToolStripMenuItem.Checked == is_true)
+			if(アドレスの16進数表示ToolStripMenuItem.Checked)
 			{
 				disk.AdressPrintFormat = "{0:X4}";
 
@@ -791,9 +778,8 @@ namespace test_HuExploer4
 		}
 		private void フォルダへコピーToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
-			bool is_true = true;
 			// View-only images may not be copied out.
-			if(diskInfo.ViewOnlyFlag == is_true)
+			if(diskInfo.ViewOnlyFlag)
 			{
             	MessageBox.Show("このディスクイメージは閲覧のみ可能です",
             	"名前の変更", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -804,7 +790,7 @@ namespace test_HuExploer4
 				{
 					string folderPath = folderBrowserDialog1.SelectedPath.ToString();
 					folderPath = folderPath + "\\";
-					extract_filenames(folderPath,is_true);
+					extract_filenames(folderPath,true);
 				}
 			}
 		}
