@@ -591,10 +591,9 @@ namespace test_HuExploer4
         /// </summary>
         private int[] search_Entry(int parent_cluster, int newname_n)
         {
-            int num2, num3, num4;
-            int num8;
-            int num11;
-            int[] numArray = new int[] { -1, -1 };
+            int sectorsLeft, i, entryOffset;
+            int endMark;
+            int deletedMark;
             byte[] buffer = new byte[8];
             buffer[0] = 0x4e;
             buffer[1] = 0x65;
@@ -605,169 +604,164 @@ namespace test_HuExploer4
             buffer[6] = 0x30;
             buffer[7] = 0x31;
             byte[] inBytes = new byte[8];
-            byte num12;
-            byte num13 = (byte) newname_n;
-            uint num14 = uint.MaxValue;
-            int[] numArray2 = new int[] { 0, 0, 0 };
-            byte[] fatBuffer;
-            byte num16;
-            int num17;
+            byte number;
+            byte digit = (byte) newname_n;
+            uint candidate = uint.MaxValue;
+            int[] result = new int[] { 0, 0, 0 };
+            byte mark;
+            int lastSector;
             // FAT12 treats both 0x00 and 0xE5 as free first bytes; the root spans
             // NumberOfRootEntrySpreadSector sectors, a subdirectory one cluster. Native media
             // treat 0xFF and 0x00 as free.
             if ((this.diskInfo.DiskMedia & 8) != 0)
             {
-                num8 = 0;
-                num11 = 0xe5;
+                endMark = 0;
+                deletedMark = 0xe5;
                 if (parent_cluster == 0)
                 {
-                    num2 = this.disk.NumberOfRootEntrySpreadSector;
+                    sectorsLeft = this.disk.NumberOfRootEntrySpreadSector;
                 }
                 else
                 {
-                    num2 = this.disk.NumberOfSectorsInCluster;
+                    sectorsLeft = this.disk.NumberOfSectorsInCluster;
                 }
             }
             else
             {
-                num8 = 0xff;
-                num11 = 0;
-                num2 = this.disk.NumberOfSectorsInCluster;
+                endMark = 0xff;
+                deletedMark = 0;
+                sectorsLeft = this.disk.NumberOfSectorsInCluster;
             }
-            int[] trackAndSectorAndFromCluster = this.GetTrackAndSectorAndFromCluster(parent_cluster);
-            num4 = this.GetIndexFromTrackAndSector(trackAndSectorAndFromCluster[0], trackAndSectorAndFromCluster[1]);
-            uint num18 = (uint) this.get_fatempty_top();
+            int[] trackSector = this.GetTrackAndSectorAndFromCluster(parent_cluster);
+            entryOffset = this.GetIndexFromTrackAndSector(trackSector[0], trackSector[1]);
+            uint emptyCluster = (uint) this.get_fatempty_top();
             byte mediaValue = this.diskInfo.DiskMedia;
-            // num17 is the last sector number on a track; past it the walk wraps to sector 1 of
+            // lastSector is the last sector number on a track; past it the walk wraps to sector 1 of
             // the next track. Media value 21 uses 16, and FAT12 track 0 always uses 9.
             if (mediaValue != 21)
             {
-                num17 = this.disk.Buffer[num4 - 12];
+                lastSector = this.disk.Buffer[entryOffset - 12];
             }
             else
             {
-                num17 = 0x10;
+                lastSector = 0x10;
             }
-            if (((mediaValue & 8) != 0) && (trackAndSectorAndFromCluster[0] == 0))
+            if (((mediaValue & 8) != 0) && (trackSector[0] == 0))
             {
-                num17 = 9;
+                lastSector = 9;
             }
             // Entries are 0x20 bytes apart. On native media the offset moves one byte forward
             // before the name is read and one back after the step, so the net advance stays 0x20.
-            int num9 = 0x20;
-            if (0 < num2)
+            if (0 < sectorsLeft)
             {
                 do
                 {
                     for (int entryIndex = 0; entryIndex < this.disk.NumberOfEntryInSector; entryIndex++)
                     {
-                        fatBuffer = this.disk.Buffer;
-                        num16 = fatBuffer[num4];
-                        if ((num16 == num8) || (num16 == num11))
+                        mark = this.disk.Buffer[entryOffset];
+                        if ((mark == endMark) || (mark == deletedMark))
                         {
-                            // num14 starts at uint.MaxValue, meaning no free slot yet; only the
+                            // candidate starts at uint.MaxValue, meaning no free slot yet; only the
                             // lowest free offset is kept.
-                            if ((uint) num4 < num14)
+                            if ((uint) entryOffset < candidate)
                             {
-                                num14 = (uint) num4;
+                                candidate = (uint) entryOffset;
                             }
                             if ((this.diskInfo.DiskMedia & 4) != 0)
                             {
-                                num4++;
+                                entryOffset++;
                             }
                         }
                         else
                         {
                             if ((this.diskInfo.DiskMedia & 4) != 0)
                             {
-                                num4++;
+                                entryOffset++;
                             }
-                            Buffer.BlockCopy(fatBuffer, num4, inBytes, 0, 8);
+                            Buffer.BlockCopy(this.disk.Buffer, entryOffset, inBytes, 0, 8);
                             // Only the first six bytes are compared; the last two are read below
                             // as the sequence part.
-                            for (num3 = 0; num3 < 6; num3++)
+                            for (i = 0; i < 6; i++)
                             {
-                                if (buffer[num3] != inBytes[num3])
+                                if (buffer[i] != inBytes[i])
                                 {
                                     break;
                                 }
                             }
-                            if (num3 == 6)
+                            if (i == 6)
                             {
-                                byte[] buffer4 = new byte[2];
-                                Buffer.BlockCopy(inBytes, 6, buffer4, 0, 2);
-                                num13 = buffer4[0];
-                                if ((num13 > 0x2f) && (num13 < 0x3a))
+                                digit = inBytes[6];
+                                if ((digit > 0x2f) && (digit < 0x3a))
                                 {
-                                    num12 = (byte) ((num13 - 0x30) * 0x10);
+                                    number = (byte) ((digit - 0x30) * 0x10);
                                 }
                                 else
                                 {
-                                    num12 = (byte) ((num13 - 0x57) * 0x10);
+                                    number = (byte) ((digit - 0x57) * 0x10);
                                 }
-                                num13 = buffer4[1];
-                                if ((num13 > 0x2f) && (num13 < 0x3a))
+                                digit = inBytes[7];
+                                if ((digit > 0x2f) && (digit < 0x3a))
                                 {
-                                    num12 = (byte) ((num13 - 0x30) | num12);
+                                    number = (byte) ((digit - 0x30) | number);
                                 }
                                 else
                                 {
-                                    num12 = (byte) ((num13 - 0x57) | num12);
+                                    number = (byte) ((digit - 0x57) | number);
                                 }
                                 // Each matching entry whose number is not above newname_n pushes
                                 // the candidate up by one.
-                                if (num12 <= newname_n)
+                                if (number <= newname_n)
                                 {
                                     newname_n++;
                                 }
                             }
                         }
-                        num4 += num9;
+                        entryOffset += 0x20;
                         if ((this.diskInfo.DiskMedia & 4) != 0)
                         {
-                            num4--;
+                            entryOffset--;
                         }
                     }
-                    trackAndSectorAndFromCluster[1]++;
-                    if (trackAndSectorAndFromCluster[1] > num17)
+                    trackSector[1]++;
+                    if (trackSector[1] > lastSector)
                     {
-                        trackAndSectorAndFromCluster[0]++;
-                        trackAndSectorAndFromCluster[1] = 1;
+                        trackSector[0]++;
+                        trackSector[1] = 1;
                     }
-                    num4 = this.GetIndexFromTrackAndSector(trackAndSectorAndFromCluster[0], trackAndSectorAndFromCluster[1]);
-                    num2--;
+                    entryOffset = this.GetIndexFromTrackAndSector(trackSector[0], trackSector[1]);
+                    sectorsLeft--;
                 }
-                while (num2 > 0);
-                if (num14 != uint.MaxValue)
+                while (sectorsLeft > 0);
+                if (candidate != uint.MaxValue)
                 {
-                    numArray2[0] = (int) num14;
-                    numArray2[1] = newname_n;
-                    numArray2[2] = (int) num18;
-                    return numArray2;
+                    result[0] = (int) candidate;
+                    result[1] = newname_n;
+                    result[2] = (int) emptyCluster;
+                    return result;
                 }
             }
             if ((this.diskInfo.DiskMedia & 4) != 0)
             {
                 MessageBox.Show("Directoryの最大Entryを越えます\n(最大128まで)", "新規Directoryの作成", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                numArray2[0] = -1;
-                return numArray2;
+                result[0] = -1;
+                return result;
             }
             if (parent_cluster == 0)
             {
                 MessageBox.Show("Rootの最大Entryを越えます\n(最大112まで)", "新規Directoryの作成", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                numArray2[0] = -1;
-                return numArray2;
+                result[0] = -1;
+                return result;
             }
             // A full FAT12 subdirectory continues in the next cluster of its chain. At end of
             // chain (0xFFF) a new cluster is taken, cleared and linked to parent_cluster by
             // make_entry, and the search recurses into it.
-            num14 = (uint) this.GetFatDosValueFromCluster(parent_cluster);
-            if (num14 == 0xfff)
+            candidate = (uint) this.GetFatDosValueFromCluster(parent_cluster);
+            if (candidate == 0xfff)
             {
-                num14 = (uint) this.get_fatempty_top();
-                this.make_entry((int) num14, parent_cluster);
+                candidate = (uint) this.get_fatempty_top();
+                this.make_entry((int) candidate, parent_cluster);
             }
-            return this.search_Entry((int) num14, newname_n);
+            return this.search_Entry((int) candidate, newname_n);
         }
 
         /// <summary>
@@ -777,81 +771,76 @@ namespace test_HuExploer4
         /// </summary>
         private void make_entry(int new_cluster, int parent_cluster)
         {
-            int num3, num2, num4;
-            int[] trackAndSectorAndFromCluster;
+            int offset, i, sectorCount;
+            int[] trackSector;
             byte[] fatBuffer;
-            int num5;
-            int num6;
-            Disk disk;
+            int sectorsToClear;
+            int lastSector;
             byte diskMedia;
-            int num7;
-            int indexFromCluster = this.cluster_to_index(new_cluster);
-            int[] numArray = new int[] { -1, -1 };
+            int entryIndex = this.cluster_to_index(new_cluster);
             if ((this.diskInfo.DiskMedia & 4) == 0)
             {
-                num7 = 2;
+                sectorsToClear = 2;
             }
             else
             {
-                num7 = 0x10;
+                sectorsToClear = 0x10;
             }
-            num5 = num7;
-            trackAndSectorAndFromCluster = this.GetTrackAndSectorAndFromCluster(new_cluster);
+            trackSector = this.GetTrackAndSectorAndFromCluster(new_cluster);
             diskMedia = this.diskInfo.DiskMedia;
             if (diskMedia != 21)
             {
-                num6 = this.disk.Buffer[indexFromCluster - 12];
+                lastSector = this.disk.Buffer[entryIndex - 12];
             }
             else
             {
-                num6 = 0x10;
+                lastSector = 0x10;
             }
-            if (((diskMedia & 8) != 0) && (trackAndSectorAndFromCluster[0] == 0))
+            if (((diskMedia & 8) != 0) && (trackSector[0] == 0))
             {
-                num6 = 9;
+                lastSector = 9;
             }
-            num4 = 0;
-            if (0 < num5)
+            sectorCount = 0;
+            if (0 < sectorsToClear)
             {
                 do
                 {
-                    num3 = this.GetIndexFromTrackAndSector(trackAndSectorAndFromCluster[0], trackAndSectorAndFromCluster[1]);
-                    if (num3 == -1)
+                    offset = this.GetIndexFromTrackAndSector(trackSector[0], trackSector[1]);
+                    if (offset == -1)
                     {
                         return;
                     }
-                    num2 = 0;
+                    i = 0;
                     if (0 < this.diskInfo.SectorSize)
                     {
                         do
                         {
-                            disk = this.disk;
-                            Buffer.SetByte(disk.Buffer, num3, disk.MarkEntryEnd);
-                            num3++;
-                            num2++;
+                            Buffer.SetByte(this.disk.Buffer, offset, this.disk.MarkEntryEnd);
+                            offset++;
+                            i++;
                         }
-                        while (num2 < this.diskInfo.SectorSize);
+                        while (i < this.diskInfo.SectorSize);
                     }
-                    trackAndSectorAndFromCluster[1]++;
-                    if (trackAndSectorAndFromCluster[1] > num6)
+                    trackSector[1]++;
+                    if (trackSector[1] > lastSector)
                     {
-                        trackAndSectorAndFromCluster[1] = 1;
-                        trackAndSectorAndFromCluster[0]++;
+                        trackSector[1] = 1;
+                        trackSector[0]++;
                     }
-                    num4++;
+                    sectorCount++;
                 }
-                while (num4 < num5);
+                while (sectorCount < sectorsToClear);
             }
             // The native FAT slot is the low seven bits of the cluster, moved up by 0x100 above
             // 0x7F: cluster 0x85 uses FatBuffer[0x105].
             if ((this.diskInfo.DiskMedia & 4) != 0)
             {
-                num3 = new_cluster & 0x7f;
+                offset = new_cluster & 0x7f;
                 if (new_cluster > 0x7f)
                 {
-                    num3 += 0x100;
+                    offset += 0x100;
                 }
-                this.disk.FatBuffer[num3] = 0x8f;
+                this.disk.FatBuffer[offset] = 0x8f;
             }
             else
             {
@@ -864,17 +853,17 @@ namespace test_HuExploer4
                 // FAT12 packs two 12-bit entries into three bytes, so the offset is cluster * 1.5.
                 // Odd cluster 5: offset 7, high nibble of byte 7 and all of byte 8 are set, giving
                 // 0xFFF. Even cluster 4: offset 6, all of byte 6 and the low nibble of byte 7.
-                num3 = (new_cluster >> 1) + new_cluster;
+                offset = (new_cluster >> 1) + new_cluster;
                 if ((new_cluster & 1) != 0)
                 {
                     fatBuffer = this.disk.FatBuffer;
-                    fatBuffer[num3] = (byte) (fatBuffer[num3] | 240);
-                    this.disk.FatBuffer[num3 + 1] = 0xff;
+                    fatBuffer[offset] = (byte) (fatBuffer[offset] | 240);
+                    this.disk.FatBuffer[offset + 1] = 0xff;
                 }
                 else
                 {
-                    this.disk.FatBuffer[num3] = 0xff;
-                    int index = num3 + 1;
+                    this.disk.FatBuffer[offset] = 0xff;
+                    int index = offset + 1;
                     fatBuffer = this.disk.FatBuffer;
                     fatBuffer[index] = (byte) (fatBuffer[index] | 15);
                 }
