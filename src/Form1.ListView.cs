@@ -144,14 +144,14 @@ namespace test_HuExploer4
         /// </summary>
         private void delete_x1file()
         {
-            int num5, num6, num7, num8, num10;
+            int itemIndex, cluster, entryOffset, i, size;
             byte[] bytes = new byte[this.disk.LengthNameExt];
             bool fFlag = false;
             Encoding enc = Encoding.GetEncoding(932);
-            for (num8 = this.listView1.SelectedIndices.Count - 1; num8 >= 0; num8--)
+            for (i = this.listView1.SelectedIndices.Count - 1; i >= 0; i--)
             {
-                num5 = this.listView1.SelectedIndices[num8];
-                enc.GetBytes(this.listView1.Items[num5].Text);
+                itemIndex = this.listView1.SelectedIndices[i];
+                enc.GetBytes(this.listView1.Items[itemIndex].Text);
                 // Confirmation happens on the first pass, before anything changes, so No leaves
                 // the image unchanged and unwritten. Several items get one count prompt, after
                 // which fFlag stops further prompts.
@@ -165,10 +165,10 @@ namespace test_HuExploer4
                         }
                         fFlag = true;
                     }
-                    else if (this.listView1.Items[num5].SubItems[2].Text == "<DIR>")
+                    else if (this.listView1.Items[itemIndex].SubItems[2].Text == "<DIR>")
                     {
                         char[] trimChars = new char[] { (char) 0 };
-                        if (MessageBox.Show((("ディレクトリ '" + this.listView1.Items[num5].Text.TrimEnd(trimChars)) + "'とディレクトリ内のファィルを削除してもよろしいですか？"), "ファイルの削除の確認", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.No)
+                        if (MessageBox.Show((("ディレクトリ '" + this.listView1.Items[itemIndex].Text.TrimEnd(trimChars)) + "'とディレクトリ内のファィルを削除してもよろしいですか？"), "ファイルの削除の確認", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.No)
                         {
                             return;
                         }
@@ -176,25 +176,25 @@ namespace test_HuExploer4
                     else
                     {
                         char[] chArray2 = new char[] { (char) 0 };
-                        if (MessageBox.Show((("'" + this.listView1.Items[num5].Text.TrimEnd(chArray2)) + "'を削除してもよろしいですか？"), "ファイルの削除の確認", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.No)
+                        if (MessageBox.Show((("'" + this.listView1.Items[itemIndex].Text.TrimEnd(chArray2)) + "'を削除してもよろしいですか？"), "ファイルの削除の確認", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.No)
                         {
                             return;
                         }
                     }
                 }
-                num6 = this.GetClusterFromListView(num5);
+                cluster = this.GetClusterFromListView(itemIndex);
                 // Data clusters must lie in 2 through MaxCluster - 1; an entry outside that range
                 // is reported and skipped while the rest still proceed.
-                if ((num6 > 1) && (num6 <= (this.diskInfo.MaxCluster - 1)))
+                if ((cluster > 1) && (cluster <= (this.diskInfo.MaxCluster - 1)))
                 {
-                    if (this.listView1.Items[num5].SubItems[2].Text == "<DIR>")
+                    if (this.listView1.Items[itemIndex].SubItems[2].Text == "<DIR>")
                     {
                         // Directory contents go first, then the child node of the selected tree
                         // node with the same name.
-                        this.delete_search_sub_directory(num6);
+                        this.delete_search_sub_directory(cluster);
                         foreach (TreeNode node in this.treeView1.SelectedNode.Nodes)
                         {
-                            if (node.Text == this.listView1.Items[num5].SubItems[0].Text)
+                            if (node.Text == this.listView1.Items[itemIndex].SubItems[0].Text)
                             {
                                 node.Remove();
                                 break;
@@ -203,28 +203,28 @@ namespace test_HuExploer4
                     }
                     // Native media free an entry with 0x00 and keep a 16-bit size at +0x12; FAT12
                     // uses 0xE5 and a 32-bit size at +0x1C.
-                    num7 = (int) this.listView1.Items[num5].Tag;
+                    entryOffset = (int) this.listView1.Items[itemIndex].Tag;
                     if ((this.diskInfo.DiskMedia & 4) != 0)
                     {
-                        this.disk.Buffer[num7] = 0;
-                        num10 = BitConverter.ToUInt16(this.disk.Buffer, num7 + 0x12);
+                        this.disk.Buffer[entryOffset] = 0;
+                        size = BitConverter.ToUInt16(this.disk.Buffer, entryOffset + 0x12);
                     }
                     else
                     {
-                        this.disk.Buffer[num7] = 0xe5;
-                        num10 = (int) BitConverter.ToUInt32(this.disk.Buffer, num7 + 0x1c);
+                        this.disk.Buffer[entryOffset] = 0xe5;
+                        size = (int) BitConverter.ToUInt32(this.disk.Buffer, entryOffset + 0x1c);
                     }
-                    this.delete_FAT(num6);
-                    this.disk.UsedBytes -= num10;
+                    this.delete_FAT(cluster);
+                    this.disk.UsedBytes -= size;
                     // One more than the whole clusters in the size: 5000 bytes with ClusterSize
                     // 1024 counts 4 + 1 = 5; an empty file still counts 1.
-                    this.disk.UsedClusters -= (num10 / this.diskInfo.ClusterSize) + 1;
-                    this.listView1.Items[num5].Remove();
+                    this.disk.UsedClusters -= (size / this.diskInfo.ClusterSize) + 1;
+                    this.listView1.Items[itemIndex].Remove();
                 }
                 else
                 {
                     char[] chArray3 = new char[] { (char) 0 };
-                    MessageBox.Show((("'" + this.listView1.Items[num5].Text.TrimEnd(chArray3)) + "'のクラスタ情報が不正です。エントリー破損の可能性があります\n削除処理を中止します"), "ファイルの削除", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show((("'" + this.listView1.Items[itemIndex].Text.TrimEnd(chArray3)) + "'のクラスタ情報が不正です。エントリー破損の可能性があります\n削除処理を中止します"), "ファイルの削除", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
             }
             // Written once after all deletions, even when every entry was skipped.
@@ -416,8 +416,8 @@ namespace test_HuExploer4
         /// </summary>
         private void listView1_AfterLabelEdit(object sender, LabelEditEventArgs e)
         {
-            int num, num3, num4, num2;
-            int num5;
+            int i, oldDot, entryOffset, newLength;
+            int bufferLength;
             int index;
             string text;
             byte[] newname = null;
@@ -430,11 +430,11 @@ namespace test_HuExploer4
             {
                 return;
             }
-            // The buffers are one byte longer than the name field; only num5 - 1 bytes are copied
+            // The buffers are one byte longer than the name field; only bufferLength - 1 bytes are copied
             // into the entry.
-            num5 = this.disk.LengthNameExt + 1;
-            newname = new byte[num5];
-            changename = new byte[num5];
+            bufferLength = this.disk.LengthNameExt + 1;
+            newname = new byte[bufferLength];
+            changename = new byte[bufferLength];
             text = this.listView1.Items[e.Item].Text;
             if (e.Label.Length == 0)
             {
@@ -444,23 +444,23 @@ namespace test_HuExploer4
             }
             // This is a character count; CP932 byte lengths are checked below, where a double-byte
             // character counts twice.
-            if (e.Label.Length > num5)
+            if (e.Label.Length > bufferLength)
             {
                 MessageBox.Show((string.Concat(new object[] { (text + "の名前を変更できません。ファイル名の長さが制限を越えます。\n" + this.disk.LengthName), " + ", 3, "文字まで" })), "名前の変更", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 e.CancelEdit = true;
                 return;
             }
             newname = Encoding.GetEncoding(932).GetBytes(e.Label.ToString());
-            num2 = newname.Length;
+            newLength = newname.Length;
             // index ends on the last '.' byte, or -1 when there is none.
-            for (index = num2 - 1; index >= 0; index--)
+            for (index = newLength - 1; index >= 0; index--)
             {
                 if (newname[index] == 0x2e)
                 {
                     break;
                 }
             }
-            if ((index >= 0) && ((num2 - index - 1) > 3))
+            if ((index >= 0) && ((newLength - index - 1) > 3))
             {
                 MessageBox.Show((text + "の名前を変更できません。拡張子の長さが制限を越えます。\n(3文字まで)"), "名前の変更", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 e.CancelEdit = true;
@@ -489,7 +489,7 @@ namespace test_HuExploer4
             }
 
             // Resize zero-fills the tail, which the loop below turns into spaces.
-            Array.Resize<byte>(ref newname, num5);
+            Array.Resize<byte>(ref newname, bufferLength);
             if (index > 0)
             {
                 // Moves the extension to offset LengthName, then overwrites the dot and the gap
@@ -502,48 +502,48 @@ namespace test_HuExploer4
                 }
             }
             // Stops at the last non-zero byte, so only the zero tail is padded.
-            for (num = newname.Length - 1; num >= 0; num--)
+            for (i = newname.Length - 1; i >= 0; i--)
             {
-                if (newname[num] != 0)
+                if (newname[i] != 0)
                 {
                     break;
                 }
-                newname[num] = 0x20;
+                newname[i] = 0x20;
             }
             changename = Encoding.GetEncoding(932).GetBytes(text);
-            Array.Resize<byte>(ref changename, num5);
-            num3 = changename.Length - 1;
-            if (num3 >= 0)
+            Array.Resize<byte>(ref changename, bufferLength);
+            oldDot = changename.Length - 1;
+            if (oldDot >= 0)
             {
-                while (changename[num3] != 0x2e)
+                while (changename[oldDot] != 0x2e)
                 {
-                    num3--;
-                    if (num3 < 0)
+                    oldDot--;
+                    if (oldDot < 0)
                     {
                         break;
                     }
                 }
             }
-            if (num3 > 0)
+            if (oldDot > 0)
             {
-                Buffer.BlockCopy(changename, num3 + 1, changename, this.disk.LengthName, 3);
-                for (; num3 < this.disk.LengthName; num3++)
+                Buffer.BlockCopy(changename, oldDot + 1, changename, this.disk.LengthName, 3);
+                for (; oldDot < this.disk.LengthName; oldDot++)
                 {
-                    changename[num3] = 0x20;
+                    changename[oldDot] = 0x20;
                 }
             }
             // Tag holds the entry's byte offset in disk.Buffer. On native media the name starts
             // one byte later, and the byte before it is the one tested against 0xC0.
-            num4 = (int) this.listView1.Items[e.Item].Tag;
+            entryOffset = (int) this.listView1.Items[e.Item].Tag;
             if ((this.diskInfo.DiskMedia & 4) != 0)
             {
-                num4++;
+                entryOffset++;
             }
-            Buffer.BlockCopy(newname, 0, this.disk.Buffer, num4, num5 - 1);
+            Buffer.BlockCopy(newname, 0, this.disk.Buffer, entryOffset, bufferLength - 1);
             byte diskMedia = this.diskInfo.DiskMedia;
             // Tree node text changes only for directories: 0xC0 in that byte on native media,
             // attribute 0x10 at offset 0x0B on FAT12.
-            if (((((diskMedia & 4) != 0) && (this.disk.Buffer[num4 - 1] == 0xc0)) || ((((diskMedia & 8) != 0) && (this.disk.Buffer[num4 + 0x0b] == 0x10)))))
+            if (((((diskMedia & 4) != 0) && (this.disk.Buffer[entryOffset - 1] == 0xc0)) || ((((diskMedia & 8) != 0) && (this.disk.Buffer[entryOffset + 0x0b] == 0x10)))))
             {
                 foreach (TreeNode node in this.treeView1.SelectedNode.Nodes)
                 {
