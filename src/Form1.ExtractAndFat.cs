@@ -3,16 +3,14 @@ using System.Collections.Specialized;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
-using test_HuExploer4;
 
 namespace test_HuExploer4
 {
 	public partial class Form1 : Form
 	{
-		private StringCollection extract_filenames(string folder_path, [MarshalAs(UnmanagedType.U1)] bool ignoreFlag)
+		private StringCollection extract_filenames(string folder_path, bool ignoreFlag)
 		{
 			int fileSize = 0;
 			bool flag = true;
@@ -896,8 +894,7 @@ namespace test_HuExploer4
 			}
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
-		private bool diskspace_check(int filesize, [MarshalAs(UnmanagedType.U1)] bool root_flag)
+		private bool diskspace_check(int filesize, bool root_flag)
 		{
 			DiskInfo diskInfo = this.diskInfo;
 			int clusterSize = diskInfo.ClusterSize;

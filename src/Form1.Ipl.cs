@@ -10,7 +10,7 @@ namespace test_HuExploer4
 	{
 		private void iPL起動プログラムに指定ToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			int num;
+			int startSector;
 			byte[] buffer;
 			byte[] array;
 			char[] trimChars;
@@ -28,40 +28,40 @@ namespace test_HuExploer4
 				}
 				else
 				{
-					int num2 = this.GetIndexFromTrackAndSector(0, 1);
+					int bootEntry = this.GetIndexFromTrackAndSector(0, 1);
 					trimChars = new char[1];
 					trimChars[0] = '\0';
 					string message = string.Concat("'", listView1.SelectedItems[0].Text.TrimEnd(trimChars), "をIPL起動プログラムにしますか？");
 					bool flag = MessageBox.Show(message, "IPL起動プログラムに指定", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.No;
 					if (flag)
 					{
-						int num3 = (int) this.listView1.SelectedItems[0].Tag;
+						int entryOffset = (int) this.listView1.SelectedItems[0].Tag;
 						array = this.disk.Buffer;
 						// Copies the 32 bytes at the selected item's Tag offset over the start of
 						// track 0, sector 1. The copy is then patched: its first byte becomes 1
 						// and offsets 14–16 get fixed bytes.
-						Buffer.BlockCopy(array, num3, array, num2, 32);
-						this.disk.Buffer[num2] = 1;
-						num2 += 14;
-						this.disk.Buffer[num2] = 83;
-						num2++;
-						this.disk.Buffer[num2] = 121;
-						num2++;
-						this.disk.Buffer[num2] = 115;
+						Buffer.BlockCopy(array, entryOffset, array, bootEntry, 32);
+						this.disk.Buffer[bootEntry] = 1;
+						bootEntry += 14;
+						this.disk.Buffer[bootEntry] = 83;
+						bootEntry++;
+						this.disk.Buffer[bootEntry] = 121;
+						bootEntry++;
+						this.disk.Buffer[bootEntry] = 115;
 						// Offset is now 31. The next steps read the 16-bit little-endian value at
 						// offsets 30–31, multiply it by 16 and write it back as three bytes, with
 						// bits 16–23 going to offset 29. Example: 0x1234 becomes 0x12340, so 30 =
 						// 0x40, 31 = 0x23 and 29 = 0x01.
-						num2 += 15;
+						bootEntry += 15;
 						buffer = this.disk.Buffer;
-						num = buffer[num2] * 256;
-						num2--;
-						num = (buffer[num2] + num) * 16;
-						buffer[num2] = (byte) num;
-						num2++;
-						num /= 256;
-						this.disk.Buffer[num2] = (byte) num;
-						this.disk.Buffer[num2 - 2] = (byte) (num / 256);
+						startSector = buffer[bootEntry] * 256;
+						bootEntry--;
+						startSector = (buffer[bootEntry] + startSector) * 16;
+						buffer[bootEntry] = (byte) startSector;
+						bootEntry++;
+						startSector /= 256;
+						this.disk.Buffer[bootEntry] = (byte) startSector;
+						this.disk.Buffer[bootEntry - 2] = (byte) (startSector / 256);
 						// FileMode.Create truncates the image file, so the whole buffer is written
 						// back, not just the changed entry.
 						FileStream fileStream = new FileStream(this.diskInfo.Name, FileMode.Create);
@@ -96,7 +96,7 @@ namespace test_HuExploer4
 				}
 				else
 				{
-					int indexFromTrackAndSector = this.GetIndexFromTrackAndSector(0, 1);
+					int bootEntry = this.GetIndexFromTrackAndSector(0, 1);
 					DialogResult dialogResult = MessageBox.Show("IPL起動プログラムを解除しますか？", "IPL起動の解除", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
 					bool flag = dialogResult != DialogResult.No;
 					if (flag)
@@ -104,7 +104,7 @@ namespace test_HuExploer4
 						this.iPL起動プログラムの解除ToolStripMenuItem.Enabled = false;
 						// Only the first byte of the boot entry changes; the rest of the entry
 						// stays in place.
-						this.disk.Buffer[indexFromTrackAndSector] = 229;
+						this.disk.Buffer[bootEntry] = 229;
 						FileStream fileStream = new FileStream(this.diskInfo.Name, FileMode.Create);
 						BinaryWriter binaryWriter = new BinaryWriter(fileStream);
 						try

@@ -16,7 +16,6 @@ namespace test_HuExploer4
         /// </summary>
         private void listView1_SelectedIndexChanged(object sender, EventArgs e)
         {
-            bool bitr = true;
             if (this.listView1.SelectedItems.Count < 1)
             {
                 this.フォルダへコピーToolStripMenuItem.Enabled = false;
@@ -53,7 +52,7 @@ namespace test_HuExploer4
                 {
                     this.ファイル形式の変更toolStripMenuItem1.Enabled = false;
                 }
-                else if ((((this.diskInfo.DiskMedia & 8) != 0) && (this.fAT12をLosAngelsとして開くToolStripMenuItem.Checked == bitr)) || ((this.diskInfo.DiskMedia & 4) != 0))
+                else if ((((this.diskInfo.DiskMedia & 8) != 0) && (this.fAT12をLosAngelsとして開くToolStripMenuItem.Checked)) || ((this.diskInfo.DiskMedia & 4) != 0))
                 {
                     this.ファイル形式の変更toolStripMenuItem1.Enabled = true;
                 }
@@ -66,7 +65,7 @@ namespace test_HuExploer4
             DiskInfo diskInfo = this.diskInfo;
             // Runs after both branches, so write protection or view-only always disables folder
             // creation.
-            if ((diskInfo.ProtectedFlag == bitr) || (diskInfo.ViewOnlyFlag == bitr))
+            if ((diskInfo.ProtectedFlag) || (diskInfo.ViewOnlyFlag))
             {
                 this.新規Directoryの作成ToolStripMenuItem.Enabled = false;
             }
@@ -88,13 +87,12 @@ namespace test_HuExploer4
 
         private void 名前の変更MToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool bitr = true;
             DiskInfo diskInfo = this.diskInfo;
-            if (diskInfo.ProtectedFlag == bitr)
+            if (diskInfo.ProtectedFlag)
             {
                 MessageBox.Show("このディスクイメージはライトプロテクトされています", "名前の変更", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
-            else if (diskInfo.ViewOnlyFlag == bitr)
+            else if (diskInfo.ViewOnlyFlag)
             {
                 MessageBox.Show("このディスクイメージは閲覧のみ可能です", "名前の変更", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
@@ -110,14 +108,13 @@ namespace test_HuExploer4
 
         private void 削除DToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool bitr = true;
             int num;
             DiskInfo diskInfo = this.diskInfo;
-            if (diskInfo.ProtectedFlag == bitr)
+            if (diskInfo.ProtectedFlag)
             {
                 MessageBox.Show("このディスクイメージはライトプロテクトされています", "削除", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
-            else if (diskInfo.ViewOnlyFlag == bitr)
+            else if (diskInfo.ViewOnlyFlag)
             {
                 MessageBox.Show("このディスクイメージは閲覧のみ可能です", "名前の変更", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
